@@ -1,5 +1,5 @@
 using System;
-using FluxTester.Utils;
+using static FluxTester.Utils;
 
 internal static class Extensions
 {

@@ -17,6 +17,7 @@ using FlaUI.Core.Capturing;
 using FlaUI.Core.Conditions;
 using FlaUI.Core.Input;
 using FlaUI.Core.Tools;
+using FlaUI.Core.WindowsAPI;
 using FlaUI.UIA3;
 using Flit;
 using Point = System.Drawing.Point;
@@ -555,6 +556,21 @@ internal partial class Utils
     internal static void MouseClick(int x, int y, bool doubleClick = false) => MouseClick(new Point(x, y), doubleClick);
     internal static void MouseMove(Point p) => Mouse.MoveTo(p);
     internal static void MouseMove(int distX, int distY) => Mouse.MoveBy(distX, distY);
+
+    /// <summary>
+    /// Types a key, a character or a text into the window in focus, with the modifier key held if one is given
+    /// </summary>
+    internal static void Type(KeyShort key, KeyShort? modifier = null) => Type((VirtualKeyShort)key, modifier);
+    internal static void Type(VirtualKeyShort key, KeyShort? modifier = null) => Type(() => Keyboard.Type(key), modifier);
+    internal static void Type(char key, KeyShort? modifier = null) => Type(() => Keyboard.Type(key), modifier);
+    internal static void Type(string text, KeyShort? modifier = null) => Type(() => Keyboard.Type(text), modifier);
+    private static void Type(Action typing, KeyShort? modifier)
+    {
+        using (modifier is KeyShort held ? Keyboard.Pressing((VirtualKeyShort)held) : null)
+            typing();
+        Wait.UntilInputIsProcessed();
+    }
+
     /// <summary>
     /// Drag and drop with the given mouse button
     /// </summary>
@@ -1320,7 +1336,7 @@ internal partial class Utils
         }
 
         // Get the image
-        using CaptureImage image = Capture.Rectangle(rect);
+        using CaptureImage image = FlaUI.Core.Capturing.Capture.Rectangle(rect);
         // Get image as a Bitmap
         var bitmap = image.Bitmap;
         // Save the bitmap to the path
