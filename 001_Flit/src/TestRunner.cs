@@ -584,9 +584,9 @@ namespace Flit
                     catch (Exception e)
                     {
                         mLastException = e;
-                        // A fixture whose constructor throws is reported with its list index, not
-                        // its Id, and then all of its tests are left out.
-                        if (DoMonitor(Phase.FixtureCrash, strFixture, i) == false)
+                        // A fixture whose constructor throws is reported with its Id, and then all
+                        // of its tests are left out.
+                        if (DoMonitor(Phase.FixtureCrash, strFixture, fixture.Id) == false)
                             return;
                         continue;
                     }
@@ -738,7 +738,7 @@ namespace Flit
                 // from Dispose is reported as TestCrash under the fixture name.
                 if (fixtureObj is IDisposable)
                 {
-                    if (DoMonitor(Phase.FixtureSuffix, strFixture, i) == false)
+                    if (DoMonitor(Phase.FixtureSuffix, strFixture, fixture.Id) == false)
                         return;
                     try
                     {
@@ -747,7 +747,7 @@ namespace Flit
                     catch (Exception e)
                     {
                         mLastException = e;
-                        if (DoMonitor(Phase.TestCrash, strFixture, i) == false)
+                        if (DoMonitor(Phase.TestCrash, strFixture, fixture.Id) == false)
                             return;
                     }
                 }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using Flit;
 using Xunit;
 
@@ -34,6 +36,8 @@ public abstract class RunnerTest : IDisposable
         TestRunner.RunWindiff = false;
         TestRunner.SkipFilePath = null;
         File.Delete(FailedFile);
+        // The failed-ID set is static and private: it is emptied so each test starts from no failures.
+        ((HashSet<int>)typeof(TestRunner).GetField("Failed", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!).Clear();
     }
 
     protected TestRunner Gather(string module)
@@ -44,4 +48,7 @@ public abstract class RunnerTest : IDisposable
         runner.GatherTests(typeof(RunnerTest).Assembly);
         return runner;
     }
+
+    protected static int[] Ids(TestRunner runner) => runner.Fixtures.SelectMany(a => a.Tests).Select(a => a.Id).ToArray();
+
 }
