@@ -159,7 +159,7 @@ namespace Flit
             }
         }
 
-        public static void IsNotNull(object test, string msg) {
+        public static void IsNotNull(object test, string msg = "") {
             if (test == null) throw new AssertFailedException(msg);
         }
 

@@ -8,7 +8,7 @@ namespace FluxTester
 {
     partial class BendCell
     {
-        [Test ("C30726", "Robot should NOT jump when robot axis value is edited from 'infeasible' (over-travel error) to 'feasible'", Type = TestType.Draft)]
+        [Test (6005, "Robot should NOT jump when robot axis value is edited from 'infeasible' (over-travel error) to 'feasible'", Type = TestType.Draft)]
         public void Test_C149271 () {
             var w = Utils.OpenFile (tData + "bendtooling/test_C149271/c30726.fxdiag", false);
             Utils.ChangeSceneView (Utils.View.Left, -60, 45);
@@ -42,7 +42,7 @@ namespace FluxTester
 
         }
 
-        [Test ("C144946", "Part deposit tab should be removed when deposit is removed", Type = TestType.Regression)]
+        [Test (6006, "Part deposit tab should be removed when deposit is removed", Type = TestType.Regression)]
         public void Test_C144946 () {
             var w = Utils.PerformBendTech (tData + "00.01.dxf", "121100");
             w.FindFirstChild ("Navigator").FindFirstDescendant (a => a.ByName ("D1")).DoubleClick (false);
@@ -76,7 +76,7 @@ namespace FluxTester
             Assert.IsNotNull (glob.FindFirstChild (a => a.ByName ("D2")));
         }
 
-        [Test ("C144830", "Custom gripper DB for machine", Type = TestType.Approved)]
+        [Test (6007, "Custom gripper DB for machine", Type = TestType.Approved)]
         public void Test_C144830 () {
             using (new Utils.TmpMachine ("121102", System.IO.File.ReadAllText (Utils.tData + "bendtooling/selvotro/CustomGripperDB/MC/settings.curl"), System.IO.File.ReadAllText (Utils.tData + "bendtooling/selvotro/CustomGripperDB/MC/options.ini"))) {
                 // The appended line points machine 121102 at the custom gripper folder. UnloadAll
@@ -111,7 +111,7 @@ namespace FluxTester
             }
         }
 
-        [Test ("C144921", "Changes to custom gripper DB of a machine should NOT affect the standard gripper DB ", Type = TestType.Approved)]
+        [Test (6008, "Changes to custom gripper DB of a machine should NOT affect the standard gripper DB ", Type = TestType.Approved)]
         public void Test_C144921 () {
             try {
                 using (new Utils.TmpMachine ("121102", System.IO.File.ReadAllText (Utils.tData + "bendtooling/selvotro/CustomGripperDB/MC/settings.curl"), System.IO.File.ReadAllText (Utils.tData + "bendtooling/selvotro/CustomGripperDB/MC/options.ini"))) {
@@ -167,7 +167,7 @@ namespace FluxTester
             }
         }
 
-        [Test ("C145112", "Part should NOT be offset in simulation after die is changed", Skip = true, Type = TestType.FailsInAire)]
+        [Test (6009, "Part should NOT be offset in simulation after die is changed", Skip = true, Type = TestType.FailsInAire)]
         public void Test_C145112 () {
             var commands = new List<string> {
             "var part = Flux.FX.LoadPart (@\""+ tData + "00.01.dxf\"); part.DoFoldTo3D();",
@@ -186,7 +186,7 @@ namespace FluxTester
             Assert.AreEqual (b, "0,-0.707107,0.707107,0,-1,0,0,0,0,-0.707107,-0.707107,0,250,33.90973,63.296873,1,3");
         }
 
-        [Test ("C122296", "Simulation of BG fingers -> BGs should move back by 5mm to the final ref position", Type = TestType.Regression)]
+        [Test (6010, "Simulation of BG fingers -> BGs should move back by 5mm to the final ref position", Type = TestType.Regression)]
         public void Test_C122296 () {
             var commands = new List<string> ();
             commands.Add ("var part = Flux.FX.LoadPart (@\"" + tData + "00.01.dxf\"); part.DoFoldTo3D ();");
@@ -205,7 +205,7 @@ namespace FluxTester
             Assert.AreEqual (Math.Round (double.Parse (bg[1]) - double.Parse (bg[0])), 5d);
         }
 
-        [Test ("C122297", "Press beam should move down from mute point only after BG has retracted", Type = TestType.Regression)]
+        [Test (6011, "Press beam should move down from mute point only after BG has retracted", Type = TestType.Regression)]
         public static void Test_C122297 () {
             Utils.PerformBendTech (Utils.tData + "00.01.dxf", "121100");
             Utils.ChangeSceneView (Utils.View.Left, -60, 45);
@@ -222,7 +222,7 @@ namespace FluxTester
             Assert.AreEqual (result, "BendOp #0 (UID=1)[PreBendSafe]BendOp #0 (UID=1)[FrontOfStation]BendOp #0 (UID=1)[PartInsert]BendOp #0 (UID=1)[DownMute]BendOp #0 (UID=1)[DownPinch]BendOp #0 (UID=1)[GaugeRetract]Bend#1:BendingBendOp #0 (UID=1)[OverBending]BendOp #0 (UID=1)[Decompress]Bend#1:UpOpenBendOp #0 (UID=1)[PostBendSafe]");
         }
 
-        [Test ("C145110", "Flux should NOT report an incorrect gripper - part collision", Type = TestType.Approved)]
+        [Test (6012, "Flux should NOT report an incorrect gripper - part collision", Type = TestType.Approved)]
         public static void Test_C145110 () {
             var w = Utils.OpenFile (Utils.tData + "bendtooling/c29204.fxdiag", false);
             // The referenced assembly path is made by replacing every "exe" in the executable path
@@ -237,7 +237,7 @@ namespace FluxTester
             Assert.True ("GripperWeak" == result, "\"GripperWeak\" == t");
         }
 
-        [Test ("C150370", "Grip plane should be changed in the corresponding cell op when 'Set grip plane' is performed in a bend op", Type = TestType.Approved)]
+        [Test (6013, "Grip plane should be changed in the corresponding cell op when 'Set grip plane' is performed in a bend op", Type = TestType.Approved)]
         public static void Test_C150370 () {
             try {
                 var w = Utils.OpenFile (Utils.tData + "bendtooling/c32395.fxdiag", false);
@@ -272,7 +272,7 @@ namespace FluxTester
             }
         }
 
-        [Test ("C150392", "Manual pinch point correction should be saved in the fx file", Type = TestType.Draft)]
+        [Test (6014, "Manual pinch point correction should be saved in the fx file", Type = TestType.Draft)]
         public void Test_C150392 () {
             var commands = new List<string> ();
             commands.Add ("var p = Part.Load (@\"" + Utils.tData + "bendtooling/C32375.fx\");");
@@ -288,7 +288,7 @@ namespace FluxTester
             Assert.True (Utils.RunScriptWithOutput (commands) == "0.24", "Utils.RunScriptWithOutput (commands) == \"0.24\"");
         }
 
-        [Test ("C150393", "Pinch point correction should be set to 0.1 when regrip before the bend is switched to 'clamp' regrip", Type = TestType.Approved)]
+        [Test (6015, "Pinch point correction should be set to 0.1 when regrip before the bend is switched to 'clamp' regrip", Type = TestType.Approved)]
         public void Test_C150393 () {
             var commands = new List<string> ();
             commands.Add ("var p = Part.Load (@\"" + Utils.tData + "bendtooling/C32375.fx\");");
@@ -311,7 +311,7 @@ namespace FluxTester
             Assert.True (Utils.RunScriptWithOutput (commands) == "0.240.1", "Utils.RunScriptWithOutput (commands) == \"0.240.1\"");
         }
 
-        [Test ("C150394", "Pinch point correction should be set to 0 when regrip before the bend is switched from 'clamp' to 'station' regrip", Type = TestType.Approved)]
+        [Test (6016, "Pinch point correction should be set to 0 when regrip before the bend is switched from 'clamp' to 'station' regrip", Type = TestType.Approved)]
         public void Test_C150394 () {
             var commands = new List<string> ();
             commands.Add ("var p = Part.Load (@\"" + Utils.tData + "bendtooling/C32375.fx\");");

@@ -19,7 +19,7 @@ namespace FluxTester
 		[Test (263, "Gripper beam collision should be recomputed immediately when hem Pre-bend angle is edited", Type= TestType.Unstable)]
 		public void Test_C148204 ()
 		{
-			AutomationElement win = Utils.PerformBendTech (Utils.tData + "C16797.dxf", Angle: "121100");
+			AutomationElement win = Utils.PerformBendTech (Utils.tData + "C16797.dxf", machineID: "121100");
 			Utils.Type ('e');
 			Utils.Type ('g');
 
@@ -63,7 +63,7 @@ namespace FluxTester
 		[Test (264, "Gripping plane should NOT change when saving a part as an fx file and importing it", Type= TestType.FluxDLL)]
 		public void Test_C149227 ()
 		{
-			AutomationElement win = Utils.OpenFile (Utils.tData + @"bendtooling/c30236.fx", Backup: false);
+			AutomationElement win = Utils.OpenFile (Utils.tData + @"bendtooling/c30236.fx", adminMode: false);
 			// Regrips[1] is R2; the checks here and after reload both read this regrip.
 			string res = Utils.RunScriptWithOutput ("var result = Flux.PartEditor.Current.Part.BendTech.Cell.Regrips[1].GripperPlane.ToString();", 5000);
 			// Verify R2 grip plane
@@ -103,7 +103,7 @@ namespace FluxTester
 		public void Test_C150368 ()
 		{
 			Utils.RunScriptWithOutput ($"Flux.BendMachine.ImportConfig (@\"{tData}bendtooling\\test_c150368\\C30426.fxmcconfig\"); var result = \"done\";", 5000);
-			Utils.PerformBendTech (tData + @"bendtooling\test_c150368\C30426.geo", Angle: "121061.2");
+			Utils.PerformBendTech (tData + @"bendtooling\test_c150368\C30426.geo", machineID: "121061.2");
 
 			List<string> script = new List<string> () {
 				"var t = ((Flux.BM5000Tech)Flux.PartEditor.Current.Part.BendTech.Cell);", 
@@ -137,7 +137,7 @@ namespace FluxTester
 		[Test (309, "Part orientation on the dispenser should not be affected when bend sequence is changed", Type= TestType.FluxDLL)]
 		public void Test_C150357 ()
 		{
-			Utils.PerformBendTech (tData + @"bendtooling\C31027.geo", Angle: "121100");
+			Utils.PerformBendTech (tData + @"bendtooling\C31027.geo", machineID: "121100");
 			// go to edit mode
 			Utils.Type ('e');
 			Utils.Type ('g');
@@ -178,7 +178,7 @@ namespace FluxTester
 		public void Test_C150572 ()
 		{
 			try {
-				Utils.PerformBendTech (tData + @"03.01.dxf", Angle: "121100");
+				Utils.PerformBendTech (tData + @"03.01.dxf", machineID: "121100");
 				Utils.Type ('e');
 				Utils.Type ('g');
 
@@ -221,7 +221,7 @@ namespace FluxTester
 
 				glob = Utils.WaitForGlob (timeout:5);
 				Assert.IsNotNull (glob.FindFirstChild (a => a.ByName ("Configuration")), "Configuration field not displayed after saving gripper config");
-				Utils.PerformBendTech (tData + @"03.01.dxf", Angle: "121100");
+				Utils.PerformBendTech (tData + @"03.01.dxf", machineID: "121100");
 				Utils.Type ('e');
 				Utils.Type ('g');
 
@@ -265,7 +265,7 @@ namespace FluxTester
 		public void Test_C150589 ()
 		{
 			try {
-				Utils.OpenFile (Utils.tData + "C150589.fx", Backup: false);
+				Utils.OpenFile (Utils.tData + "C150589.fx", adminMode: false);
 				// Check if Turn Gripper button is displayed
 				string text = Utils.RunScriptWithOutput ("Flux.Experimental.CanTurnGripper = true; var tech = Flux.PartEditor.Current.Part.BendTech; tech.Frame = new Flux.SFrame (tech.Cell.Regrips[0], Flux.EBPhase.PartInsert, 0);var stage = tech.Cell.Regrips[0].Steps.First (a => a.Phase is Flux.EBPhase.FrontOfStation); var result = stage.RobotPose (1).GripperArgs[0].ToString ();Flux.Hub.SetSelection (tech.Cell.GripperBC, Flux.EModifiers.None);", 5000);
 				AutomationElement glob = Utils.WaitForGlob (timeout:5);
@@ -312,7 +312,7 @@ namespace FluxTester
 				Utils.TmpMachine machine = new Utils.TmpMachine ("121107"); // MultigripperS
 				// RecentBendMC points at the same machine so the bend tech below is built for it.
 				Utils.SetFluxSettings ("(FluxSettings){ Bend:{ ACBSystems:[Laser Wireless Classic] }Env: { Language: EN Unit:Inch UIDecimals:5  RecentBendMC: 121107 }}");
-				AutomationElement win = Utils.OpenFile (Utils.tData + "00.01.dxf", Backup: false);
+				AutomationElement win = Utils.OpenFile (Utils.tData + "00.01.dxf", adminMode: false);
 
 				// Create bend tech
 				Utils.Type ('b');

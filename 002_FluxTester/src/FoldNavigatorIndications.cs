@@ -11,7 +11,6 @@ using FlaUI.Core.Definitions;
 
 using Flit;
 
-using static XmlGenerator;
 
 
 namespace FluxTester

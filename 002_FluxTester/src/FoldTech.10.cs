@@ -20,8 +20,7 @@ namespace FluxTester
     /// Fold tooling UI tests. Each test opens a part through fold tech with a given machine setup
     /// and checks navigator tooltips or glob values.
     /// </summary>
-    [TestFixture (5, "Fold tooling tests", Module = "Fold Tech", Skip = false)]
-	class FoldTech
+	partial class FoldTech
 	{
 		static string tData = Utils.tData;
 		static string fluxPath = Utils.fluxPath;

@@ -22,7 +22,7 @@ namespace FluxTester
 		[Test ( 243, "C30748: Part too small error should NOT be reported for B37 machine", Type = TestType.KnownFailure )]
 		public void Test_C149294 ()
         {
-            Utils.OpenFlux(crashFiles: false);
+            Utils.OpenFlux(admin: false);
 			//resetting to default B37 settings
 			using (var m=new Utils.TmpMachine("112004"))
             {

@@ -175,14 +175,14 @@ internal partial class FoldTech
             // 112001 without overrides.
             for (var i = 1; i < 3; i++) {
                 Utils.PerformFoldTech (tData + "Test_C158039/C158039(" + i + ").dxf", "112001");
-                ActionBend ("0");
+                CheckRotationAngle ("0");
             }
 
             // UsingKB40 and TBCPusher:False are set only for the third run, on 112003. The
             // settings file it creates is removed in the finally block.
             var s = "(FoldCAMSettings){ UsingKB40:True TBCPusher:False OpDefault:{ FGXSlack:0.05 } ZBWConfig:{ ZbwBLPosition:Backward ZbwBRPosition:Backward } }";
             Utils.PerformFoldTech (tData + "Test_C158039/C158039(1).dxf", "112003", s);
-            ActionBend ("90");
+            CheckRotationAngle ("90");
         }
         finally {
             File.Delete (fluxDataPath + "machine/112003/settings.curl");
@@ -256,8 +256,9 @@ internal partial class FoldTech
         var rt = Utils.OpenFile (tData + "Test_C144594/01.01.fx");
         // The value "3" should produce an overload. Going back to "4.9" must clear the message,
         // which is the actual regression being checked.
-        ClickOnBendGlobArea ("3", "Blade overload", rt);
-        ClickOnBendGlobArea ("4.9", "No collision with folding blade", rt);
+        var context = new WindowContext { w = rt };
+        CheckBendValueTooltip ("3", "Blade overload", ref context);
+        CheckBendValueTooltip ("4.9", "No collision with folding blade", ref context);
     }
 
     [Test (3020, "Gripper type can be edited for different sides of the part", Type = TestType.Verification)]

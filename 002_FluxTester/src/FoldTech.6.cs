@@ -1,7 +1,6 @@
 #region Using directives
 
 using System;
-using System.Windows.Forms;
 using Flit;
 using FlaUI.Core.AutomationElements;
 using System.IO;
@@ -72,7 +71,7 @@ namespace FluxTester
                 Utils.CheckFoldCode (tData + "Test_C120075\\" + nc[i] + "\\C120075.nc");
                 // Clears the fold output between machines, so the next CheckFoldCode cannot read
                 // code left over from the previous configuration.
-                ClearFoldDir ();
+                Utils.FlushTempPath ();
             }
         }
 

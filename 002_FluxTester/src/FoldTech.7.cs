@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using FlaUI.Core.AutomationElements;
 using FlaUI.Core.Definitions;
-using FlaUI.Core.Shapes;
 using Flit;
 using static FluxTester.Utils;
 namespace FluxTester; 

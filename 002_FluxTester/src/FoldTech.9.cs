@@ -186,10 +186,11 @@ namespace FluxTester
         {
             Utils.PerformFoldTech (tData + $"Test_C200459/C27784.dxf", "112003");
             var nav = Utils.ExpandBendNavigator();
+            var context = new NavigatorContext { nav = nav };
             // Bends 4 and 8 are the ones whose blank holder gets adjusted before the simulation
             // and code are compared.
             foreach (var s in new[] { "4", "8" })
-                qe (s);
+                CheckRetractHorns (s, ref context);
             Utils.CheckFoldSim (tData + $"Test_C200459/C27784.sim");
             Utils.CheckFoldCode (tData + $"Test_C200459/C27784.nc");
         }

@@ -192,7 +192,7 @@ partial class FoldTech
     {
         // Writes options.ini for machine 120057; the finally block deletes it and reloads the
         // machine, so later tests see the default options.
-        Utils.ConfigureMachine("120057", data: "[Data]\nVersion = 2\nName = 5130 6A B23\nBendGuard = 1\nBendAidLeft = 1\nBendAidRight = 1\nACBClassic = 1\nACBWireless = 1\nFastPressSpeed = 0\nIAxis = 2\nACBLaser = 0");
+        Utils.ConfigureMachine("120057", machineOptions: "[Data]\nVersion = 2\nName = 5130 6A B23\nBendGuard = 1\nBendAidLeft = 1\nBendAidRight = 1\nACBClassic = 1\nACBWireless = 1\nFastPressSpeed = 0\nIAxis = 2\nACBLaser = 0");
         try
         {
             var win = Utils.PerformFoldTech($"{Utils.tData}z14.fx", "112003");

@@ -597,6 +597,15 @@ internal partial class Utils
         Mouse.MovePixelsPerMillisecond = 100;
     }
 
+    /// <summary>
+    /// Clicks with the modifier key held, if one is given
+    /// </summary>
+    internal static void MouseClick(Point p, KeyShort modifier, bool doubleClick = false)
+    {
+        using (modifier != KeyShort.None ? Keyboard.Pressing((VirtualKeyShort)modifier) : null)
+            MouseClick(p, doubleClick);
+    }
+
     internal static void MouseClick(Point p, bool doubleClick = false, bool rightClick = false)
     {
         if (!rightClick)
@@ -635,7 +644,7 @@ internal partial class Utils
     /// <summary>
     /// Sets result of a case in testrail.
     /// </summary>
-    internal static void SetResult(int caseID, string runID, TestStatus status, string comment)
+    internal static void SetResult(int caseID, string runID, TestStatus status, string comment = "")
     {
         if (debugging) return;
         // A result is only reported when both a case id and a run id are known.
@@ -692,7 +701,7 @@ internal partial class Utils
     /// nBendline is 1-based. Example: 1 selects the first bendline entity. A value of 0 or one past
     /// the count fails inside Flux with an index error.
     /// </summary>
-    internal static void SelectBendline(int nBendline) => RunScript($"Flux.Hub.SetSelection (Flux.PartEditor.Current.Part.Dwg.Entities.Where (a => a is Flux.E2Bendline).ToList ()[{nBendline - 1}], Flux.EModifiers.None);");
+    internal static void SelectBendline(int nBendline = 1) => RunScript($"Flux.Hub.SetSelection (Flux.PartEditor.Current.Part.Dwg.Entities.Where (a => a is Flux.E2Bendline).ToList ()[{nBendline - 1}], Flux.EModifiers.None);");
 
     internal static bool AutoCompute(string machineID, string partFile, bool noOutput, string tempPath)
     {
@@ -1001,10 +1010,10 @@ internal partial class Utils
     /// Opens a file in Flux and runs bendtech on it
     /// </summary>
     /// <param name="part">absolute path of the part file</param>
-    /// <param name="machineID">machine to run bendtech on</param>
+    /// <param name="machineID">machine to run bendtech on, empty for the default machine</param>
     /// <param name="machineSettings">curl settings to configure the machine</param>
     /// <returns>The mainwindow in frame automation element. null if the part file is not found</returns>
-    internal static AutomationElement? PerformBendTech(string part, string machineID, string machineSettings = "")
+    internal static AutomationElement? PerformBendTech(string part, string machineID = "", string machineSettings = "")
     {
         if (!File.Exists(part)) return null;
 
@@ -1016,9 +1025,9 @@ internal partial class Utils
 
         List<string> pCommands =
         [
-            "if (BendMachine.Get(\"" + machineID + "\") == null) BendMachine.Install (\"" + machineID + "\");",
+            machineID != "" ? "if (BendMachine.Get(\"" + machineID + "\") == null) BendMachine.Install (\"" + machineID + "\");" : "",
             "var part = Flux.PartEditor.Current.Part; if (!part.Info.IsSrc3D) part.DoFoldTo3D();",
-            "part.DoSwitchToBending (Flux.EDoFlags.Default, Flux.BendMachine.Get(\"" + machineID + "\"));",
+            "part.DoSwitchToBending (Flux.EDoFlags.Default, " + (machineID != "" ? "Flux.BendMachine.Get(\"" + machineID + "\")" : "Flux.BendMachine.Default") + ");",
             "Flux.PartEditor.Current.Skin = Flux.EPartView.BendCAM;",
             "var result = \"Bendtech created\";",
         ];
@@ -1350,7 +1359,7 @@ internal partial class Utils
         image.Dispose();
     }
 
-    internal static AutomationElement? WaitForGlob(AutomationElement? window = null, int duration = 5)
+    internal static AutomationElement? WaitForGlob(AutomationElement? window = null, int timeout = 5)
     {
         if (window == null)
             window = MainWin;
@@ -1361,7 +1370,7 @@ internal partial class Utils
         var retrySettings = new RetrySettings
         {
             Interval = TimeSpan.FromSeconds(0.1),
-            Timeout = TimeSpan.FromSeconds(duration)
+            Timeout = TimeSpan.FromSeconds(timeout)
         };
         glob = Retry.Find(() => window.FindFirstChild("Glob"), retrySettings);
 
@@ -1374,7 +1383,7 @@ internal partial class Utils
     /// <param name="glob"></param>
     internal static void CloseGlob(AutomationElement? glob = null)
     {
-        glob ??= WaitForGlob(duration: 1);
+        glob ??= WaitForGlob(timeout: 1);
         // The first child of the glob is taken to be its close button.
         glob?.FindFirstChild().Click();
 
@@ -1386,11 +1395,11 @@ internal partial class Utils
     /// Waits till the file exists
     /// </summary>
     /// <param name="filePath">Path of the filee to check for</param>
-    /// <param name="wait">Timeout in seconds for aborting the check</param>
-    internal static void WaitForFileExists(string? filePath = null, int wait = 10)
+    /// <param name="timeout">Timeout in seconds for aborting the check</param>
+    internal static void WaitForFileExists(string? filePath = null, int timeout = 10)
     {
         filePath ??= tempPath + "temp.txt";
-        Retry.WhileFalse(() => File.Exists(filePath), TimeSpan.FromSeconds(wait), TimeSpan.FromSeconds(0.1));
+        Retry.WhileFalse(() => File.Exists(filePath), TimeSpan.FromSeconds(timeout), TimeSpan.FromSeconds(0.1));
     }
 
     /// <summary>
