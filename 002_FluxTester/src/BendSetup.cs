@@ -1,3 +1,7 @@
+using FlaUI.Core.AutomationElements;
+using FlaUI.Core.WindowsAPI;
+using Flit;
+
 namespace FluxTester;
 
 [TestFixture(14, "Bend setup tests", Module = "Bend Tech")]

@@ -10,7 +10,7 @@ namespace FluxTester
 {
 	partial class BendToolInventory
 	{
-		[Test ("Flux should add horn segments as custom segments if the front profiles are not valid front profiles", Type = TestType.Manual)]
+		[Test (6017, "Flux should add horn segments as custom segments if the front profiles are not valid front profiles", Type = TestType.Manual)]
 		public void Test_C144596 ()
 		{
 			AutomationElement mainWin = Utils.MainWin;
@@ -55,7 +55,7 @@ namespace FluxTester
 		}
 
 
-		[Test ("Flux should add custom horn segments as 'horn' segments if the front profiles are valid front", Type = TestType.Manual)]
+		[Test (6018, "Flux should add custom horn segments as 'horn' segments if the front profiles are valid front", Type = TestType.Manual)]
 		public void Test_C144597 ()
 		{
 			AutomationElement mainWin = Utils.MainWin; AutomationElement openFileDlg;
@@ -89,7 +89,7 @@ namespace FluxTester
 			#endregion
 		}
 
-		[Test ("Flux should add one set to the inventory when a custom tool is imported", Type = TestType.Broken)]
+		[Test (6019, "Flux should add one set to the inventory when a custom tool is imported", Type = TestType.Broken)]
 		public void Test_C144601 ()
 		{
 			AutomationElement mainWin = Utils.MainWin; AutomationElement openFileDlg; AutomationElement frm2;
@@ -150,7 +150,7 @@ namespace FluxTester
 			#endregion
 		}
 
-		[Test ("Renaming a bend tool list shoule be visible immediately", Type = TestType.Regression)]
+		[Test (6020, "Renaming a bend tool list shoule be visible immediately", Type = TestType.Regression)]
 		public void Test_C144631 ()
 		{
 			AutomationElement mainWin = Utils.MainWin;
@@ -212,7 +212,7 @@ namespace FluxTester
 			#endregion
 		}
 
-		[Test ("Flux should display confirmation dialog when deleting custom tools used in one or more tool lists", Type = TestType.Development)]
+		[Test (6021, "Flux should display confirmation dialog when deleting custom tools used in one or more tool lists", Type = TestType.Development)]
 		public void Test_C144588 ()
 		{
 			var mainWin = Utils.MainWin;

@@ -15,7 +15,7 @@ using Keys = System.Windows.Forms.Keys;
 
 
 partial class BendToolInventory {
-    [Test]
+    [Test (6022, "Windowless segment should NOT be added to the tool pieces when a custom tool with windowed segment is imported")]
     public void Test_C149297 ()  { /* Windowless segment should NOT be added to the tool pieces when a custom tool with windowed segment is imported */
         var win = Utils.MainWin;
         var dlg = Utils.OpenFluxDlg (Utils.FluxDBDlg.BendTools);
@@ -88,7 +88,7 @@ partial class BendToolInventory {
         Utils.RunScript ("Flux.BTLIndex.Flush (); Flux.Machine.UnloadAll ();");
     }
 
-    [Test (Type = TestType.Manual)]
+    [Test (6023, "ACB disk inventory can be increased or decreased with left or right mouse click respectively", Type = TestType.Manual)]
     public void Test_C149337 ()  { /* ACB disk inventory can be increased or decreased with left or right mouse click respectively */
         var bToolsDlg = Utils.OpenFluxDlg (Utils.FluxDBDlg.BendTools);
         Assert.IsNotNull (bToolsDlg, "Bend tools dialog not opened.");
@@ -135,7 +135,7 @@ partial class BendToolInventory {
         notifyBar.FindFirstChild (a => a.ByName ("Discard")).Click ();
     }
 
-    [Test]
+    [Test (6024, "Flux should NOT crash when 'change tool' option is selected")]
     public void Test_C150502 ()  { /* Flux should NOT crash when 'change tool' option is selected */
         Utils.PerformBendTech (Utils.tData + "00.01.dxf", "120057");
         Utils.RunScript ("Flux.Hub.SetSelection (Flux.PartEditor.Current.Part.BendTech.Ops[0].Setup.Mounts[0], Flux.EModifiers.None);");
@@ -150,7 +150,7 @@ partial class BendToolInventory {
         ctdlg.AsWindow ().Close ();
     }
 
-    [Test (Type = TestType.Manual)]
+    [Test (6025, "'Add length' can be used to add custom tool lengths of the selected tool", Type = TestType.Manual)]
     public void Test_C84542 ()  { /* 'Add length' can be used to add custom tool lengths of the selected tool */
         var bToolsDlg = Utils.OpenFluxDlg (Utils.FluxDBDlg.BendTools);
         Assert.IsNotNull (bToolsDlg, "Bend tools dialog not opened");
@@ -173,7 +173,7 @@ partial class BendToolInventory {
         Assert.True (test.Contains (searchString));
     }
 
-    [Test (Type = TestType.Manual)]
+    [Test (6026, "'Add length' option should not create a new tool length if it already exists", Type = TestType.Manual)]
     public void Test_C84543 ()  { /* 'Add length' option should not create a new tool length if it already exists */
         var bToolsDlg = Utils.OpenFluxDlg (Utils.FluxDBDlg.BendTools);
         Assert.IsNotNull (bToolsDlg, "Bend tools dialog not opened");
@@ -202,7 +202,7 @@ partial class BendToolInventory {
         Assert.True (test.Contains (searchString));
     }
 
-    [Test (Type = TestType.Manual)]
+    [Test (6027, "'Add length' should allow tool length increments of 0.1mm  (min length 5)", Type = TestType.Manual)]
     public void Test_C84545 ()  { /* 'Add length' should allow tool length increments of 0.1mm  (min length 5) */
         var bToolsDlg = Utils.OpenFluxDlg (Utils.FluxDBDlg.BendTools);
         Assert.IsNotNull (bToolsDlg, "Bend tools dialog not opened");
@@ -229,7 +229,7 @@ partial class BendToolInventory {
         Assert.True (test.Contains (searchString));
     }
 
-    [Test (Type = TestType.Manual)]
+    [Test (6028, "'Add one set' option should add one set of standard lengths for the selected tool", Type = TestType.Manual)]
     public void Test_C84540 ()  { /* 'Add one set' option should add one set of standard lengths for the selected tool */
         var bToolsDlg = Utils.OpenFluxDlg (Utils.FluxDBDlg.BendTools);
         Assert.IsNotNull (bToolsDlg, "Bend tools dialog not opened");

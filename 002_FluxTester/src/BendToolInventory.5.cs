@@ -8,7 +8,6 @@ using FlaUI.Core.Definitions;
 using FlaUI.Core.Tools;
 
 using static FluxTester.Utils;
-using static Flit.TestDriver;
 using FlaUI.Core.WindowsAPI;
 
 namespace FluxTester

@@ -15,7 +15,7 @@ namespace FluxTester
 {
     partial class BendToolInventory
     {
-        [Test(idx: 2011, descn: "Flux should allow importing of tools as ARV files", Type = TestType.UI)]
+        [Test(2011, "Flux should allow importing of tools as ARV files", Type = TestType.UI)]
         public void Test_C84548()
         {
             AutomationElement w = MainWin;
@@ -41,7 +41,7 @@ namespace FluxTester
 
         }
 
-        [Test(idx: 2012, descn: "Flux should allow multiple tool imports simultaneously", Type = TestType.UI)]
+        [Test(2012, "Flux should allow multiple tool imports simultaneously", Type = TestType.UI)]
         public void Test_C84554()
         {
             AutomationElement w = MainWin;
@@ -84,7 +84,7 @@ namespace FluxTester
         }
 
 
-        [Test(idx: 2013, descn: "Flux should combine multiple arvs to create a single tool when 'ProfilNummer' attribute is same", Type = TestType.UI)]
+        [Test(2013, "Flux should combine multiple arvs to create a single tool when 'ProfilNummer' attribute is same", Type = TestType.UI)]
         public void Test_C122025()
         {
             try
@@ -130,7 +130,7 @@ namespace FluxTester
             }
         }
 
-        [Test(idx: 2014, descn: "Flux should report 'Failed to import: damaged drawing' error message when importing arv with invalid drawing", Type = TestType.UI)]
+        [Test(2014, "Flux should report 'Failed to import: damaged drawing' error message when importing arv with invalid drawing", Type = TestType.UI)]
         public void Test_C149231()
         {
             AutomationElement w = MainWin;
@@ -154,7 +154,7 @@ namespace FluxTester
             importDialog.FindFirstChild().Click();
         }
 
-        [Test(idx: 2015, descn: "Flux should skip importing tools, if tools is already present in the tool library", Type = TestType.UI)]
+        [Test(2015, "Flux should skip importing tools, if tools is already present in the tool library", Type = TestType.UI)]
         public void Test_C84550()
         {
             try
@@ -215,7 +215,7 @@ namespace FluxTester
             }           
         }
 
-        [Test(idx: 2016, descn: "Flux should update standard tools when a custom segment is included in arv", Type = TestType.UI)]
+        [Test(2016, "Flux should update standard tools when a custom segment is included in arv", Type = TestType.UI)]
         public void Test_C149232()
         {
             try

@@ -12,8 +12,7 @@ namespace FluxTester {
     /// <summary>
     /// Bend Tools Inventory with/without ARV file
     /// </summary>
-    [TestFixture (10, "Bend Tool Inventory Tests", Module = "Bend Tech")]
-    class BendToolInventory {
+    partial class BendToolInventory {
         static string fluxPath = Utils.fluxPath;
         static string fluxDataPath = Utils.fluxDataPath;
         static string resources = Utils.resources;

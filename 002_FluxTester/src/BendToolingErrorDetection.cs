@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
+using ComboBox = FlaUI.Core.AutomationElements.ComboBox;
 
 using Flit;
 using Microsoft.CSharp;

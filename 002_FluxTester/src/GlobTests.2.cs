@@ -4,13 +4,11 @@ using FlaUI.Core.Definitions;
 using FlaUI.Core.Input;
 using FlaUI.Core.Tools;
 using FlaUI.Core.WindowsAPI;
-using FlaUI.Core.WindowsForms;
 using Flit;
 using System.Linq;
 using System.Windows;
 using Button = FlaUI.Core.AutomationElements.Button;
 using Clipboard = System.Windows.Clipboard;
-using DataGrid = FlaUI.Core.AutomationElements.DataGrid;
 using TextBox = FlaUI.Core.AutomationElements.TextBox;
 using TreeItem = FlaUI.Core.AutomationElements.TreeItem;
 

@@ -8,7 +8,6 @@ using System.Xml.Linq;
 using FlaUI.Core;
 using FlaUI.Core.AutomationElements;
 using FlaUI.Core.Tools;
-using Module = Flit.Module;
 using FlaUI.UIA3;
 using FlaUI.Core.WindowsAPI;
 using static FluxTester.Utils;

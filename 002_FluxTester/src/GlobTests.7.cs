@@ -163,7 +163,7 @@ namespace FluxTester
     {
       try
       {
-        var win = Utils.PerformBendTech ( Utils.tData + "00.01.dxf", machineNumber: "120087" );
+        var win = Utils.PerformBendTech ( Utils.tData + "00.01.dxf", machineID: "120087" );
         var dlg = Utils.OpenFluxDlg ( Utils.FluxDBDlg.Machines );
         var machine = dlg.FindFirstChild ( "cInstalledFrame" ).FindFirstChild ( a => a.ByName ( "120087" ) );
         // The machine passed to PerformBendTech has to appear among the installed machines before
@@ -257,7 +257,7 @@ namespace FluxTester
       // The click lands 50 pixels below the first list entry's clickable point, so it hits an
       // entry under the first one in the filtered tool list.
       pt.Offset ( 0, 50 );
-      Utils.MouseClick ( pt, leftBTn: false );
+      Utils.MouseClick ( pt, doubleClick: false );
       Thread.Sleep ( 500 );
       Utils.MouseClick ( new Point ( x, tree.FindFirstDescendant ( ( a ) => a.ByName ( "Die" ) ).GetClickablePoint ().Y ) );
       Utils.WaitForGlob ().FindFirstDescendant ( a => a.ByName ( "Change Tool" ) ).Click ();
@@ -268,7 +268,7 @@ namespace FluxTester
       // For the die the offset is 50 pixels upward instead, relative to the first entry of the
       // EV044 search result.
       pt2.Offset ( 0, -50 );
-      Utils.MouseClick ( pt2, leftBTn: false );
+      Utils.MouseClick ( pt2, doubleClick: false );
       // Hovering at the bend's column with Y 0 brings up that bend's tooltip; both bend 1 and bend
       // 2 must report the coining collision.
       Utils.MouseMove ( new Point ( x, 0 ) );

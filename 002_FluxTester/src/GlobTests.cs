@@ -26,7 +26,7 @@ namespace FluxTester {
 
 #region GlobTests 
     [TestFixture (15, "Glob tests", Module = "Bend Tech")]
-    class GlobTests {
+    partial class GlobTests {
         [TestInitialize()]
         void Setup() {}
 

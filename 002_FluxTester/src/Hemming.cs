@@ -162,7 +162,7 @@ ACBLaser = 1";
             point.Offset(0, -60); // point on top of the die i.e on the icon of the die
             // Hovering without clicking first is what brings up the "Process mismatch" tooltip.
             Utils.MouseMove(point);
-            Assert.IsNotNull(Utils.FindElement(() => replaceToolDlg.FindFirstDescendant(a => a.ByName("Process mismatch")), 0.2, 5, throwException: true),
+            Assert.IsNotNull(Utils.FindElement(() => replaceToolDlg.FindFirstDescendant(a => a.ByName("Process mismatch")), 0.2, 5, throwOnTimeOut: true),
                 "Tool tip not displayed");
             Utils.MouseClick(point);
             bool res = EVF.IsOffscreen;

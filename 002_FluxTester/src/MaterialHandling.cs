@@ -46,13 +46,13 @@ namespace FluxTester {
             Utils.Type("h");
             // The click points below are computed for this exact view direction and angles;
             // changing them moves the clicks off the part.
-            Utils.ChangeSceneView(Utils.View.Top, heading: -60, elevation: 45);
-            var clickpoints = Utils.MeasurePtsToPixel(new List<Utils.Measure>() { new Utils.Measure(ymeasure: -2000, hmeasure: 2000, vmeasure: 565),
-                                                                                 new Utils.Measure(ymeasure: 0, hmeasure: -2000, vmeasure: 1007),
-                                                                                 new Utils.Measure(ymeasure: 2000, hmeasure: 2000, vmeasure: 565) });
+            Utils.ChangeSceneView(Utils.View.Top, angle1: -60, angle2: 45);
+            var clickpoints = Utils.MeasurePtsToPixel(new List<Utils.Measure>() { new Utils.Measure(x: -2000, y: 2000, z: 565),
+                                                                                 new Utils.Measure(x: 0, y: -2000, z: 1007),
+                                                                                 new Utils.Measure(x: 2000, y: 2000, z: 565) });
             // The short wait after each click gives Flux time to register each point of the
             // sequence.
-            clickpoints.ForEach((Point => { Utils.MouseClick(Point, extraclick: false); Thread.Sleep(100); }));
+            clickpoints.ForEach((Point => { Utils.MouseClick(Point, doubleClick: false); Thread.Sleep(100); }));
 
             Thread.Sleep(100);
             // The 's' key completes the sequence; the 2 second wait gives a crash time to happen

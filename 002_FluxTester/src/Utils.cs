@@ -192,6 +192,7 @@ internal partial class Utils
         ENTER = 13,
         SHIFT = 16,
         CONTROL = 17,
+        Ctrl = 17,
         ALT = 18,
         PAUSE = 19,
         CAPITAL = 20,
@@ -466,7 +467,7 @@ internal partial class Utils
         }
     }
 
-    internal static void ResetFluxData(bool force = false)
+    internal static void ResetFluxData(bool restoreAll = false)
     {
         if (IsRunning())
         {
