@@ -187,13 +187,13 @@ namespace Flit
             }
         }
 
-        public static void AreTextEqual(string referenceFile, string testContent)
+        public static void AreTextEqual(string file1, string file2)
         {
             // Every call overwrites the same scratch file. In regenerate mode that file becomes
             // the new reference.
             var tf = "c:\\mm\\tempfile.txt";
-            File.WriteAllText(tf, testContent);
-            AreTextFilesEqual(referenceFile, tf);
+            File.WriteAllText(tf, file2);
+            AreTextFilesEqual(file1, tf);
         }
 
         public static void AreBinaryFilesEqual(string reference, string test, int prefix = 0)

@@ -532,7 +532,7 @@ namespace FluxTester
             // ends the input at the same end point.
             MouseClick(MeasurePtToPixel(new Measure(31, 235)));
             MouseClick(MeasurePtToPixel(new Measure(231, 235)));
-            MouseClick(MeasurePtToPixel(new Measure(231, 235)), isDblClick : true);
+            MouseClick(MeasurePtToPixel(new Measure(231, 235)), doubleClick : true);
 
             insertCut.ClickDone();
             ESC();

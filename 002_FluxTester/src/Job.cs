@@ -924,8 +924,8 @@ namespace FluxTester
 			var newJobWin = Utils.FindElement(() => Utils.MainWin.FindFirstChild("NewJobWindow"));
 			Utils.FindElement(
 				() => newJobWin.FindFirstChild("cPatternsList").FindFirstChild(),
-				waitTime: waitTime,
-				msg: "Nesting did not complete within the given timeout time. So kindly increase it."
+				timeout: waitTime,
+				timeOutMsg: "Nesting did not complete within the given timeout time. So kindly increase it."
 			);
 		}
 
@@ -939,7 +939,7 @@ namespace FluxTester
 			var newJobWindow = Utils.FindElement(() => Utils.MainWin.FindFirstChild("NewJobWindow"));
 			Utils.Type('l');
 
-			Utils.FindElement(() => newJobWindow.FindFirstChild("cAddLayout"), msg: "Layout page was not opened");
+			Utils.FindElement(() => newJobWindow.FindFirstChild("cAddLayout"), timeOutMsg: "Layout page was not opened");
 		}
 		/// <summary>
 		/// Falls back to the current job window when no job element is given.

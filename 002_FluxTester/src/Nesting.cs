@@ -611,6 +611,19 @@ namespace FluxTester
         internal static void pd()
 			=> Utils.MouseClick (Utils.MeasurePtToPixel (new (1660, 470.5)), true);
 
+        /// <summary>
+        /// Holds the key down until the next call, which releases it; 0 holds none.
+        /// </summary>
+        internal static void pe(VirtualKeyShort key)
+        {
+            if (heldKey != 0)
+                Keyboard.Release (heldKey);
+            heldKey = key;
+            if (key != 0)
+                Keyboard.Press (key);
+        }
+        private static VirtualKeyShort heldKey;
+
         internal enum RecomputeOption
         {
             RetoolAllElements,

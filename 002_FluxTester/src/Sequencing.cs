@@ -122,7 +122,7 @@ namespace FluxTester
             DoNewQuickNest();
             Type ('z');
             var sequence = MainWin.FindAllDescendants (a => a.ByName ("sequence"))[0].Parent;
-            var canvas = sequence.FindFirstChild (a => a.ByControlType (ControlType.Canvas));
+            var canvas = sequence.FindFirstChild (a => a.ByControlType (ControlType.Custom));
             for (int i = 1; i < 11; i++)
             {
                 // After four drags the canvas is scrolled by 25, so the later items become
@@ -159,7 +159,7 @@ namespace FluxTester
             sequenceSetting.FindChildAt (3).Click ();
             sequenceSetting.FindChildAt (5).Click ();
 
-            var renderTab = sequenceSetting.FindFirstChild (a => a.ByControlType (ControlType.Canvas));
+            var renderTab = sequenceSetting.FindFirstChild (a => a.ByControlType (ControlType.Custom));
             // Text[4] is dragged onto Text[9] on the render canvas; these indices are tied to the
             // contour order of InnerContours3.fx.
             renderTab.FindFirstByXPath ("/Text[4]").Click ();
@@ -552,7 +552,7 @@ namespace FluxTester
             if (sequence.Parent.FindFirstChild (a => a.ByClassName ("Slider")) == null)
                 Type ('z'); //47846
             sequence.Parent.FindChildAt (3).Click ();
-            var canvas = sequence.Parent.FindFirstChild (a => a.ByControlType (ControlType.Canvas));
+            var canvas = sequence.Parent.FindFirstChild (a => a.ByControlType (ControlType.Custom));
             DumpAutomationElement (canvas, null);
         }
 

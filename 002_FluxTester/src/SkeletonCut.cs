@@ -18,7 +18,7 @@ namespace FluxTester
 	/// Every test here opens the same layout file and runs against the machine chosen in Init, so
 	/// the expected data files depend on both.
 	/// </summary>
-	[ TestFixture (testDesignID: 1505, title: "Skeleton cut tests", Module = "FluxCut", Subsystem = "Nesting")]
+	[ TestFixture (1505, "Skeleton cut tests", Module = "FluxCut", Subsystem = "Nesting")]
 	class SkeletonCut
 	{
 		#region Fixture setup and cleanup
@@ -26,7 +26,7 @@ namespace FluxTester
 		const string testMachineID = "97";
 
 		[ FixtureInitialize]
-		public void Init () => ConfigureMachine (machineName: testMachineID);
+		public void Init () => ConfigureMachine (machineID: testMachineID);
 
 		[ FixtureCleanUp ()]
 		public void CleanUp () => DeleteTempFile ();
@@ -35,7 +35,7 @@ namespace FluxTester
 
 	#region 'Add slice sheet skeleton' optional steps
 
-		[ Test (id: 1537, title: "Adding Remnant sheet", Type = TestType.Functional)]
+		[ Test (1537, "Adding Remnant sheet", Type = TestType.Functional)]
 		public void Test_C150728 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -79,7 +79,7 @@ namespace FluxTester
 
 		readonly string sliceFolder = tData + @"SkeletonCuts\";
 
-		[ Test (id: 1538, title: "Adding Slice sheet skeleton", Type = TestType.Functional)]
+		[ Test (1538, "Adding Slice sheet skeleton", Type = TestType.Functional)]
 		public void Test_C150729 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -111,7 +111,7 @@ namespace FluxTester
 				Assert.False (bool.Parse (RunScriptWithOutput (command)));
 			}
 
-		[ Test (id: 1539, title: "Edit final X offset of the remainder cut", Type = TestType.Functional)]
+		[ Test (1539, "Edit final X offset of the remainder cut", Type = TestType.Functional)]
 		public void Test_C200985 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -149,7 +149,7 @@ namespace FluxTester
 					}
 			}
 
-		[ Test (id: 1540, title: "Check whether setting 0 microjoint spacing produces no microjoints ", Type = TestType.Functional)]
+		[ Test (1540, "Check whether setting 0 microjoint spacing produces no microjoints ", Type = TestType.Functional)]
 		public void Test_C200986 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -168,7 +168,7 @@ namespace FluxTester
 				CloseGlob (settingPane.Parent);
 			}
 
-		[ Test (id: 1541, title: "Edit the spacing between the microjoint on the slice cuts", Type = TestType.Functional)]
+		[ Test (1541, "Edit the spacing between the microjoint on the slice cuts", Type = TestType.Functional)]
 		public void Test_C200987 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -178,7 +178,7 @@ namespace FluxTester
 				Type (key: KeyShort.ESCAPE);
 				Type (key: 'k');
 
-				var settings = FindElement (finder: () => MainWin.FindFirstChild ().FindFirstChild (e => e.ByClassName ("LaserPageView")));
+				var settings = FindElement (searchMethod: () => MainWin.FindFirstChild ().FindFirstChild (e => e.ByClassName ("LaserPageView")));
 				settings.FindFirstChild ("cSettingsBtn").Click ();
 				var settingPane = MainWin.FindFirstChild ("SheafEditor").FindFirstChild (a => a.ByClassName ("ScrollViewer"));
 				var idx = Array.FindIndex (settingPane.FindAllChildren (), a => a.Name == "Microjoint settings");
@@ -202,7 +202,7 @@ namespace FluxTester
 				Type (key: KeyShort.ESCAPE);
 			}
 
-		[ Test (id: 1542, title: "Process the sheet cuts after all the parts are cut", Type = TestType.Functional)]
+		[ Test (1542, "Process the sheet cuts after all the parts are cut", Type = TestType.Functional)]
 		public void Test_C200988 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -216,7 +216,7 @@ namespace FluxTester
 						settingPane.FindChildAt (idx).Click ();
 						CloseGlob (settingPane.Parent);
 
-						var layout = FindElement (finder: () => MainWin.FindFirstDescendant (a => a.ByName ("sequence")));
+						var layout = FindElement (searchMethod: () => MainWin.FindFirstDescendant (a => a.ByName ("sequence")));
 						Type (key: KeyShort.ESCAPE);
 						layout.Click ();
 
@@ -224,11 +224,11 @@ namespace FluxTester
 						// dumped to tempFile.
 						layout.Parent.FindChildAt (3).Click ();
 						DumpAutomationElement (layout.Parent.FindFirstChild (a => a.ByControlType (FlaUI.Core.Definitions.ControlType.Pane)));
-						Assert.AreTextFilesEqual (file1: $"{sliceFolder}Test_C200988/test_ProcessSliceCutOrder_{i}.txt", file2: tempFile);
+						Assert.AreTextFilesEqual (reference: $"{sliceFolder}Test_C200988/test_ProcessSliceCutOrder_{i}.txt", test: tempFile);
 					}
 			}
 
-		[ Test (id: 1543, title: "Edit the microjoint gap at the sheet edge", Type = TestType.Functional)]
+		[ Test (1543, "Edit the microjoint gap at the sheet edge", Type = TestType.Functional)]
 		public void Test_C200989 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -247,7 +247,7 @@ namespace FluxTester
 				CloseGlob (fn.Parent);
 			}
 
-		[ Test (id: 1544, title: "Edit the microjoint gap at the part edge", Type = TestType.Functional)]
+		[ Test (1544, "Edit the microjoint gap at the part edge", Type = TestType.Functional)]
 		public void Test_C200990 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -271,7 +271,7 @@ namespace FluxTester
 				CloseGlob (fn.Parent);
 			}
 
-		[ Test (id: 1545, title: "Edit the pierce distance from the part edge ", Type = TestType.Functional)]
+		[ Test (1545, "Edit the pierce distance from the part edge ", Type = TestType.Functional)]
 		public void Test_C200991 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -288,7 +288,7 @@ namespace FluxTester
 				CloseGlob (fn.Parent);
 			}
 
-		[ Test (id: 1546, title: "Edit the overtravel distance of the sheet cut beyond the sheet edge", Type = TestType.Functional)]
+		[ Test (1546, "Edit the overtravel distance of the sheet cut beyond the sheet edge", Type = TestType.Functional)]
 		public void Test_C200992 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -312,7 +312,7 @@ namespace FluxTester
 				CloseGlob (fn.Parent);
 			}
 
-		[ Test (id: 1547, title: "Force the pierce to happen within sheet ", Type = TestType.Functional)]
+		[ Test (1547, "Force the pierce to happen within sheet ", Type = TestType.Functional)]
 		public void Test_C200993 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -331,7 +331,7 @@ namespace FluxTester
 				CheckNC ("C200993", "PierceOnSheet_ON");
 			}
 
-		[ Test (id: 1548, title: "Check the working of the option to measure the nozzle height from sheet edge", Type = TestType.Functional)]
+		[ Test (1548, "Check the working of the option to measure the nozzle height from sheet edge", Type = TestType.Functional)]
 		public void Test_C200994 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -361,7 +361,7 @@ namespace FluxTester
 					}
 			}
 
-		[ Test (id: 1549, title: "Reverse the tooling of any individual slice lines and segments", Type = TestType.Functional)]
+		[ Test (1549, "Reverse the tooling of any individual slice lines and segments", Type = TestType.Functional)]
 		public void Test_C200995 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -388,7 +388,7 @@ namespace FluxTester
 				Assert.AreTextEqual (file1: $"{sliceFolder}Test_C200995/test_AfterReversingSliceCuts.txt", file2: DumpSkeletonCutsData ());
 			}
 
-		[ Test (id: 1551, title: "Delete any individual slice line and the slice segment within the slice line", Type = TestType.Functional)]
+		[ Test (1551, "Delete any individual slice line and the slice segment within the slice line", Type = TestType.Functional)]
 		public void Test_C200996 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -415,7 +415,7 @@ namespace FluxTester
 					}
 			}
 
-		[ Test (id: 1552, title: "Move any individual slice cut by mouse drag", Type = TestType.Functional)]
+		[ Test (1552, "Move any individual slice cut by mouse drag", Type = TestType.Functional)]
 		public void Test_C200997 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -431,7 +431,7 @@ namespace FluxTester
 				MouseClick (point: lies [0]);
 				// Clicking first selects the line so the drag moves that cut rather than starting
 				// a selection box.
-				DragAndDrop (point1: lies [0], point2: lies [1]);
+				DragAndDrop (start: lies [0], stop: lies [1]);
 
 				WaitForGlob ().FindFirstChild (a => a.ByName ("Segments")).Click ();
 				// The line dropped near x = 620 settles at 618.719, so the compare uses the app's
@@ -440,13 +440,13 @@ namespace FluxTester
 
 				// 2) Slice line 2
 				MouseClick (point: lies [2]);
-				DragAndDrop (point1: lies [2], point2: lies [3]);
+				DragAndDrop (start: lies [2], stop: lies [3]);
 
 				WaitForGlob ().FindFirstChild (a => a.ByName ("Segments")).Click ();
 				Assert.True ("(10,621.184)...(3005,621.184)" == DumpSkeletonCutsData (onlySelected: true));
 			}
 
-		[ Test (id: 1553, title: "Move any individual slice cut (along X and Y) using position option", Type = TestType.Functional)]
+		[ Test (1553, "Move any individual slice cut (along X and Y) using position option", Type = TestType.Functional)]
 		public void Test_C200998 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -462,7 +462,7 @@ namespace FluxTester
 				Assert.AreTextEqual (file1: $"{sliceFolder}Test_C200998/test_MoveSliceLines.txt", file2: DumpSkeletonCutsData ());
 			}
 
-		[ Test (id: 1554, title: "Change the cutting condition of an individual slice cut ", Type = TestType.Functional)]
+		[ Test (1554, "Change the cutting condition of an individual slice cut ", Type = TestType.Functional)]
 		public void Test_C200999 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -507,7 +507,7 @@ namespace FluxTester
 					}
 			}
 
-		[ Test (id: 1555, title: "Change the pierce condition of an individual slice cut ", Type = TestType.Functional)]
+		[ Test (1555, "Change the pierce condition of an individual slice cut ", Type = TestType.Functional)]
 		public void Test_C201000 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -548,7 +548,7 @@ namespace FluxTester
 					}
 			}
 
-		[ Test (id: 1556, title: "Navigate to individual segments of a single slice cut using the 'prev' & 'next' options.", Type = TestType.Functional)]
+		[ Test (1556, "Navigate to individual segments of a single slice cut using the 'prev' & 'next' options.", Type = TestType.Functional)]
 		public void Test_C201001 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -578,7 +578,7 @@ namespace FluxTester
 					}
 			}
 
-		[ Test (id: 1557, title: "Change the sheet overtravel distance of any individual slice cut", Type = TestType.Functional)]
+		[ Test (1557, "Change the sheet overtravel distance of any individual slice cut", Type = TestType.Functional)]
 		public void Test_C201002 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -630,7 +630,7 @@ namespace FluxTester
 					}
 			}
 
-		[ Test (id: 1558, title: "Modify the pierce distance of any individual slice cut", Type = TestType.Functional)]
+		[ Test (1558, "Modify the pierce distance of any individual slice cut", Type = TestType.Functional)]
 		public void Test_C201003 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -676,7 +676,7 @@ namespace FluxTester
 					}
 			}
 
-		[ Test (id: 1559, title: "Check whether only the valid options under the glob to edit individual slice cut are enabled to the user to edit", Type = TestType.Functional)]
+		[ Test (1559, "Check whether only the valid options under the glob to edit individual slice cut are enabled to the user to edit", Type = TestType.Functional)]
 		public void Test_C201004 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -715,7 +715,7 @@ namespace FluxTester
 					}
 			}
 
-		[ Test (id: 1560, title: "Edit the microjoint gap at the sheet for an individual slice cut", Type = TestType.Functional)]
+		[ Test (1560, "Edit the microjoint gap at the sheet for an individual slice cut", Type = TestType.Functional)]
 		public void Test_C201005 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -758,7 +758,7 @@ namespace FluxTester
 					}
 			}
 
-		[ Test (id: 1563, title: "Edit the microjoint gap at the part for an individual slice cut", Type = TestType.Functional)]
+		[ Test (1563, "Edit the microjoint gap at the part for an individual slice cut", Type = TestType.Functional)]
 		public void Test_C201006 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -802,7 +802,7 @@ namespace FluxTester
 					}
 			}
 
-		[ Test (id: 1564, title: "Modify the nozzle height measure distance for an individual slice cut", Type = TestType.Functional)]
+		[ Test (1564, "Modify the nozzle height measure distance for an individual slice cut", Type = TestType.Functional)]
 		public void Test_C201007 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -834,7 +834,7 @@ namespace FluxTester
 					}
 			}
 
-		[ Test (id: 1565, title: "Slice cut should adjust correctly when user move the parts within the layout", Type = TestType.Functional)]
+		[ Test (1565, "Slice cut should adjust correctly when user move the parts within the layout", Type = TestType.Functional)]
 		public void Test_C201008 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -875,7 +875,7 @@ namespace FluxTester
 				WaitForGlob ().FindFirstDescendant (a => a.ByName ("Group")).Click ();
 
 				// Dragging the grouped parts tests whether the slice lines follow the X move.
-				DragAndDrop (point1: pts [6], point2: pts [7]);
+				DragAndDrop (start: pts [6], stop: pts [7]);
 
 				Type (key: KeyShort.ESCAPE);
 
@@ -888,7 +888,7 @@ namespace FluxTester
 
 //---------------------------------------------
 
-		[ Test (id: 1566, title: "Add option to mark remainder sheet thickness, size and material", Type = TestType.Functional)]
+		[ Test (1566, "Add option to mark remainder sheet thickness, size and material", Type = TestType.Functional)]
 		public void Test_C168077 ()
 			{
 				OpenFile (filePath: tData + fxFile);
@@ -1036,9 +1036,9 @@ namespace FluxTester
 
 		void CheckNC (string folder, string filename)
 			{
-				NCFileCreation (outer: "", group: false);
+				NCFileCreation (suffix: "", trimNC: false);
 				// Expected NC files live under the slice folder in "Test_<folder>".
-				Assert.AreTextFilesEqual (file1: $"{sliceFolder}/Test_{folder}/test_{filename}.txt", file2: tempFile);
+				Assert.AreTextFilesEqual (reference: $"{sliceFolder}/Test_{folder}/test_{filename}.txt", test: tempFile);
 			}
 
 		/// <summary>

@@ -193,6 +193,7 @@ internal partial class Utils
         SHIFT = 16,
         CONTROL = 17,
         Ctrl = 17,
+        CTRL = 17,
         ALT = 18,
         PAUSE = 19,
         CAPITAL = 20,
@@ -601,24 +602,24 @@ internal partial class Utils
     /// <summary>
     /// Clicks with the modifier key held, if one is given
     /// </summary>
-    internal static void MouseClick(Point p, KeyShort modifier, bool doubleClick = false)
+    internal static void MouseClick(Point point, KeyShort modifier, bool doubleClick = false)
     {
         using (modifier != KeyShort.None ? Keyboard.Pressing((VirtualKeyShort)modifier) : null)
-            MouseClick(p, doubleClick);
+            MouseClick(point, doubleClick);
     }
 
-    internal static void MouseClick(Point p, bool doubleClick = false, bool rightClick = false)
+    internal static void MouseClick(Point point, bool doubleClick = false, bool rightClick = false)
     {
         if (!rightClick)
             if (doubleClick)
-                Mouse.DoubleClick(p);
+                Mouse.DoubleClick(point);
             else
-                Mouse.Click(p);
+                Mouse.Click(point);
         else
         if (doubleClick)
-            Mouse.DoubleClick(p, MouseButton.Right);
+            Mouse.DoubleClick(point, MouseButton.Right);
         else
-            Mouse.Click(p, MouseButton.Right);
+            Mouse.Click(point, MouseButton.Right);
     }
 
     /// <summary>
@@ -857,6 +858,8 @@ internal partial class Utils
         }
     }
 
+    internal static void RunScript(IEnumerable<string> commands) => RunScript((object)commands);
+
     internal static void FlushTempPath()
     {
         if (Directory.Exists(tempPath))
@@ -924,35 +927,35 @@ internal partial class Utils
     /// <summary>
     /// Opens Flux file in the default folder
     /// </summary>
-    /// <param name="part">absolute path of the part</param>
+    /// <param name="filePath">absolute path of the part</param>
     /// <param name="adminMode">Should Flux be started in Admin mode.</param>
     /// <returns>The main window, or null if the part file is not found or is a command file.</returns>
-    internal static AutomationElement? OpenFile(string part, bool adminMode = false)
+    internal static AutomationElement? OpenFile(string filePath, bool adminMode = false)
     {
         var commands = new List<string>();
         AutomationElement? window = null;
-        if (!File.Exists(part))
+        if (!File.Exists(filePath))
         {
             // Gives a file that is still being written 2 more seconds before giving up.
             Thread.Sleep(2000);
-            if (!File.Exists(part))
+            if (!File.Exists(filePath))
             {
                 Console.WriteLine("Part file not found.");
                 return window;
             }
         }
 
-        var isFxCmd = part.EndsWith(".fxcmd");
+        var isFxCmd = filePath.EndsWith(".fxcmd");
         if (isFxCmd)
         {
             // Command files are passed on the command line, so Flux runs them itself and no part
             // window is returned.
-            OpenFlux(adminMode, part);
+            OpenFlux(adminMode, filePath);
             return null;
         }
         if (IsRunning())
         {
-            if (part.EndsWith(".fxdiag"))
+            if (filePath.EndsWith(".fxdiag"))
                 // closeall Parts
                 CloseAllParts();
             else
@@ -967,7 +970,7 @@ internal partial class Utils
         Thread.Sleep(500);
 
         commands.Clear();
-        commands.Add("var part = Flux.FX.LoadPart (@\"" + part + "\");");
+        commands.Add("var part = Flux.FX.LoadPart (@\"" + filePath + "\");");
         // Parts with material "NONE" are given "DC01" before editing, so bending and folding have
         // a material.
         commands.Add("if (part.Info.MatlName == \"NONE\") part.Info.MatlName = \"DC01\"; Flux.Hub.Edit (part);");
@@ -1858,6 +1861,8 @@ internal partial class Utils
         Retry.WhileFalse(() => task.IsFaulted || task.IsCanceled || task.IsCompleted || task.IsCompletedSuccessfully, TimeSpan.FromSeconds(60), TimeSpan.FromSeconds(0.5));
         return text;
     }
+
+    internal static string RunScriptWithOutput(IEnumerable<string> commands, int timeOut = 5000) => RunScriptWithOutput((object)commands, timeOut);
 
     internal static void InstallCutMachines(params string[] cutMachines)
         => cutMachines.ToList().ForEach(mID => RunScriptWithOutput($"if (Flux.CutMachine.Get(\"{mID}\") == null) Flux.CutMachine.Install (\"{mID}\");"));

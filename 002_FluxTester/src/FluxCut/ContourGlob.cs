@@ -55,14 +55,14 @@ internal class ContourGlob
     public void ClickAllInner() => mGlob.FindFirstDescendant( aSel => aSel.ByName( "All inner" ) ).Click();
     public void ClickSimilarShapes() => mGlob.FindFirstDescendant( aSel => aSel.ByName( "Similar Shapes" ) ).Click();
 
-    public bool UsePieStrategy { get => GetCheckBox( mGlob, "UsePieStrategy" ); set => SetCheckBox( mGlob, "UsePieStrategy", value ); }
-    public string WaitAtCenter { get => GetTextBox( mGlob, "PieWaitTime" ); set => SetTextBox( mGlob, "PieWaitTime", value ); }
+    public bool UsePieStrategy { get => GlobHelper.GetCheckBox( mGlob, "UsePieStrategy" ); set => GlobHelper.SetCheckBox( mGlob, "UsePieStrategy", value ); }
+    public string WaitAtCenter { get => GlobHelper.GetTextBox( mGlob, "PieWaitTime" ); set => GlobHelper.SetTextBox( mGlob, "PieWaitTime", value ); }
     /// <summary>
     /// Reads and sets the same "CornerOffset" control id that the Laser Cut panel uses, here within
     /// the Split Tooling step.
     /// </summary>
-    public string SplitToolingCornerOffset { get => GetTextBox( mGlob, "CornerOffset" ); set => SetTextBox( mGlob, "CornerOffset", value ); }
-    public bool SplitToolingMicrojoint { get => GetCheckBox( mGlob, "WirejointOnOff" ); set => SetCheckBox( mGlob, "WirejointOnOff", value ); }
+    public string SplitToolingCornerOffset { get => GlobHelper.GetTextBox( mGlob, "CornerOffset" ); set => GlobHelper.SetTextBox( mGlob, "CornerOffset", value ); }
+    public bool SplitToolingMicrojoint { get => GlobHelper.GetCheckBox( mGlob, "WirejointOnOff" ); set => GlobHelper.SetCheckBox( mGlob, "WirejointOnOff", value ); }
 
     readonly AutomationElement mGlob;
 

@@ -92,7 +92,7 @@ public static class CutUtils {
         // Short pause so the tab switch finishes before the laser page is searched for.
         Thread.Sleep(500);
         //cut page opened
-        var laserPge = Utils.FindElement(() => Utils.MainWin.FindFirstDescendant(cf => cf.ByClassName("LaserPageView")), timeoutSecs: 5);
+        var laserPge = Utils.FindElement(() => Utils.MainWin.FindFirstDescendant(cf => cf.ByClassName("LaserPageView")), timeout: 5);
 
         laserPge.FindFirstChild("cCloneBtn").Click(false);
         //clone page options dlg
@@ -245,19 +245,19 @@ public static class CutUtils {
         // Nesting counts as done once the pattern list has its first child. waitTime is in
         // seconds.
         var newJobWin = Utils.FindElement(() => Utils.MainWin.FindFirstChild("NewJobWindow"));
-        Utils.FindElement(() => newJobWin.FindFirstChild("cPatternsList").FindFirstChild(), timeoutSecs: waitTime, errMsg: "Nesting did not complete within the given timeout time. So kindly increase it.");
+        Utils.FindElement(() => newJobWin.FindFirstChild("cPatternsList").FindFirstChild(), timeout: waitTime, timeOutMsg: "Nesting did not complete within the given timeout time. So kindly increase it.");
     }
     /// <summary>
     /// Checks the generated NC File is equal to respective reference file.
     /// If not validated will show up error messages.
     /// </summary>
     /// <param name="type">SubFolder name like Bevel, Tooling etc.</param>
-    /// <param name="folder">A subfolder under a type.</param>
+    /// <param name="testName">A subfolder under a type.</param>
     /// <param name="filename">filename to be stored as this name  in the cliented folder</param>
-    public static void ValidateNC(ECutTestType type, string filename = "test", [CallerMemberName] string folder = "", bool nestAsSingleton = false) {
-        GenerateNC(nestAsSingleton);
+    public static void ValidateNC(ECutTestType type, string filename = "test", [CallerMemberName] string testName = "", bool isRaster = false) {
+        GenerateNC(isRaster);
         string folderPath = GetRefFolderPath(type);
-        var refFile = Path.Combine(folderPath, folder, filename + ".txt");
+        var refFile = Path.Combine(folderPath, testName, filename + ".txt");
         Assert.AreTextFilesEqual(refFile, Utils.tempTxtFile);
     }
 

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Windows;
-using static FluxTester.CutUtils;
+using static FluxTester.FluxCut.CutUtils;
 using static FluxTester.NestingUtils;
 using static FluxTester.Utils;
 
@@ -290,7 +290,7 @@ namespace FluxTester.FluxCut.Smoke
 
             main.FindFirstChild("NewJobWindow").FindFirstChild("cExportNestedDXFs").Click();
             
-            AutomationElement saveDialog = FindElement(() => main.FindFirstDescendant(c => c.ByName("Save As")), 0.2, 10, errMsg: "Save As dialog did not appear");
+            AutomationElement saveDialog = FindElement(() => main.FindFirstDescendant(c => c.ByName("Save As")), 0.2, 10, timeOutMsg: "Save As dialog did not appear");
 
             // Control 1001 is taken as the file name field of the Save As dialog. Ctrl+A selects
             // its old text so typing replaces it.

@@ -3,7 +3,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using FlaUI.Core.AutomationElements;
 using static FluxTester.LTT;
-using static FluxTester.CutUtils;
+using static FluxTester.FluxCut.CutUtils;
 using static FluxTester.Utils;
 using static FluxTester.Tooling;
 
@@ -121,7 +121,7 @@ namespace FluxTester.FluxCut.Smoke
             }
         }
 
-		[Flit.Test(atsProjectID: 1007, "Pie Strategy check", Type = Flit.TestType.Regression)]
+		[Flit.Test(1007, "Pie Strategy check", Type = Flit.TestType.Regression)]
 		public void Test_C214043()
 		{
 			OpenCutFile("PieStrategy.fxdiag");
@@ -343,7 +343,7 @@ namespace FluxTester.FluxCut.Smoke
                         AutomationElement? flylineDistance = OpenLaserCAMSettings().FindAllChildren(e => e.ByClassName("TextBox"))[1];
                         // The flyline distance is changed only on the second pass, so the first
                         // reference file holds the default tooling.
-                        flylineDistance?.AsTextBox().Text = "70";
+                        if (flylineDistance != null) flylineDistance.AsTextBox().Text = "70";
                     }
                     Type(KeyShort.ESCAPE);
                     Nesting.Recompute(Nesting.RecomputeOption.RetoolAllElements);
@@ -448,7 +448,7 @@ namespace FluxTester.FluxCut.Smoke
 			{
 				Type('l');
 				var combo = OpenLaserCAMSettings().FindFirstChild("Vaporize");
-				combo?.AsComboBox().Select(ParseVP(item));
+				combo?.AsComboBox().Select(item.ParseVP());
 				Type(KeyShort.ESCAPE);
 				Recompute(RecomputeOption.RetoolAllElements);
 				ValidateNC(SMOKETOOLING, $"Vaporize_{item}", MethodBase.GetCurrentMethod()!.Name, isRaster: true);
@@ -467,7 +467,7 @@ namespace FluxTester.FluxCut.Smoke
             ValidateNC(SMOKETOOLING, "marklayer", MethodBase.GetCurrentMethod()!.Name, isRaster: true);
         }
 
-		[Flit.Test(atsProjectID: 2602, "Finishing rules", Type = Flit.TestType.Regression)]
+		[Flit.Test(2602, "Finishing rules", Type = Flit.TestType.Regression)]
 		public void Test_C151086()
 		{
 			// 1) Open a part in the Flux Cut and open Finishing rules
@@ -524,8 +524,8 @@ namespace FluxTester.FluxCut.Smoke
             AutomationElement mainWin = Utils.MainWin;
             // Any open glob and workflow panel are closed first, so that the 't' 'a' shortcut
             // reaches the toolset settings instead of an open panel.
-            mainWin.FindFirstChild("Glob").CloseGlob();
-            mainWin.FindFirstChild("WorkflowPanel").CloseGlob();
+            CloseGlob(mainWin.FindFirstChild("Glob"));
+            CloseGlob(mainWin.FindFirstChild("WorkflowPanel"));
             Thread.Sleep(500);
             Type(KeyShort.ESCAPE);
             Type('t');

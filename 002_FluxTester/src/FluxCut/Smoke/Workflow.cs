@@ -19,7 +19,7 @@ namespace FluxTester.FluxCut.Smoke
         [FixtureCleanUp]
         public void CleanUp() => Utils.DeleteTempFile();
 
-        [Test(1561, "Perform Quick-Nest workflow", TestType.Automated)]
+        [Test(1561, "Perform Quick-Nest workflow", Type = TestType.Automated)]
         public void Test_C201391()
         {
             Utils.OpenFile($@"{Utils.tData}00.01.dxf");
@@ -31,7 +31,7 @@ namespace FluxTester.FluxCut.Smoke
             PostProcesLayout(workFlowFunctions);
         }
 
-        [Test(1562, "Perform Nesting-Job workflow", TestType.Automated)]
+        [Test(1562, "Perform Nesting-Job workflow", Type = TestType.Automated)]
         public void Test_C201392()
         {
             Utils.OpenFlux();
