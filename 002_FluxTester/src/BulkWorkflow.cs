@@ -9,7 +9,6 @@ using FlaUI.Core.Definitions;
 using FlaUI.Core.Conditions;
 using FlaUI.Core.Input;
 using Flit;
-using System.Windows.Forms;
 
 namespace FluxTester
 {

@@ -57,7 +57,7 @@ namespace FluxTester;
 		[Test (18, "Unsaved changes dialog should be displayed when a part is dirty(with changes) after NC code is generated", Type = TestType.Integration)]
 		public void Test_C122189 ()
 		{
-			var win = OpenFile (Utils.tempPath + "00.07.fx", close: false);
+			var win = OpenFile (Utils.tempPath + "00.07.fx", adminMode: false);
 			// Selecting the upper mount opens the glob whose buttons change the part, which is
 			// what makes the part dirty.
 			RunScript ("Flux.Hub.SetSelection (Flux.PartEditor.Current.Part.BendTech.Ops[0].Setup.Mounts.First(a=>a.IsUpper), Flux.EModifiers.None)");
@@ -87,7 +87,7 @@ namespace FluxTester;
 		[Test (19, "Unsaved changes dialog should be displayed when closing modified part fx files", Type = TestType.Integration | TestType.Extended)]
 		public void Test_C122163 ()
 		{
-			var win = OpenFile (Utils.tempPath + "00.01.fx", close: false);
+			var win = OpenFile (Utils.tempPath + "00.01.fx", adminMode: false);
 			RunScript ("Flux.Hub.SetSelection (Flux.PartEditor.Current.Part.BendTech.Ops[0].Setup.Mounts.First(a=>a.IsUpper), Flux.EModifiers.None)");
 			var win2 = Utils.WaitForGlob (win, 5);
 			Assert.IsNotNull (win2.FindFirstChild (a => a.ByName ("OW202/S")), "");
@@ -104,7 +104,7 @@ namespace FluxTester;
 		[Test (20, "Unsaved changes dialog should be displayed when closing Flux", Type = TestType.Unit | TestType.Extended)]
 		public void Test_C122164 ()
 		{
-			var win = OpenFile (tempPath + "06.02.fx", close: false);
+			var win = OpenFile (tempPath + "06.02.fx", adminMode: false);
 			RunScript ("Flux.Hub.SetSelection (Flux.PartEditor.Current.Part.BendTech.Ops[0].Setup.Mounts.First(a=>a.IsUpper), Flux.EModifiers.None)");
 			var win2 = Utils.WaitForGlob (win, 5);
 			if (win2.FindFirstDescendant (a => a.ByName ("Flip Tool")) == null)
@@ -212,10 +212,10 @@ namespace FluxTester;
 		[Test (21, "Unsaved changes dialog should NOT be displayed when there are no changes to the fx file using shortcut keys", Type = TestType.Unit | TestType.Extended)]
 		public void Test_C122165 ()
 		{
-			var window = OpenFile (tempPath + "06.02.fx", close: false);
+			var window = OpenFile (tempPath + "06.02.fx", adminMode: false);
 			// Waiting for the recompute button shows the part has finished loading, so Alt+F4 does
 			// not arrive while the file is still opening.
-			FindElement (() => window.FindFirstChild ("CmdBar").FindFirstChild (a => a.ByName ("recompute")), waitSeconds: 5);
+			FindElement (() => window.FindFirstChild ("CmdBar").FindFirstChild (a => a.ByName ("recompute")), timeout: 5);
 			Type (FlaUI.Core.WindowsAPI.VirtualKeyShort.F4, KeyShort.ALT);
 			try
 			{
@@ -231,7 +231,7 @@ namespace FluxTester;
 		[Test (22, "Unsaved changes dialog should NOT be displayed when there are no changes to the fx file", Type = TestType.Unit | TestType.Extended)]
 		public void Test_C187992 ()
 		{
-			var window = OpenFile (tempPath + "06.02a.fx", close: false);
+			var window = OpenFile (tempPath + "06.02a.fx", adminMode: false);
 			ClosePart (false);
 			try
 			{
@@ -256,7 +256,7 @@ namespace FluxTester;
 			Type ('w', KeyShort.CONTROL);
 			// The prompt is found through its "?" icon and its parent is the dialog, since the
 			// dialog's own name is not used.
-			var nameElm = FindElement (() => window.FindFirstDescendant (a => a.ByName ("?")), waitSeconds: 5);
+			var nameElm = FindElement (() => window.FindFirstDescendant (a => a.ByName ("?")), timeout: 5);
 			var dlg = nameElm.Parent;
 			Assert.AreEqual (dlg.FindAllChildren ()[1].Name, "Unsaved Changes");
 			dlg.FindFirstChild (a => a.ByName ("No")).Click ();
@@ -268,7 +268,7 @@ namespace FluxTester;
 			Type (FlaUI.Core.WindowsAPI.VirtualKeyShort.F4, KeyShort.ALT);
 			try
 			{
-				var nameElm = FindElement (() => window.FindFirstDescendant (a => a.ByName ("?")), waitSeconds: 5);
+				var nameElm = FindElement (() => window.FindFirstDescendant (a => a.ByName ("?")), timeout: 5);
 				var dlg = nameElm.Parent;
 				Assert.AreEqual (dlg.FindAllChildren ()[1].Name, "Unsaved Changes");
 				dlg.FindFirstChild (a => a.ByName ("No")).Click ();
@@ -283,7 +283,7 @@ namespace FluxTester;
 		[Test (25, "Unsaved changes dialog should be displayed when there are changes to the 2d model (drawing) in a 2d part using shortcut keys", Type = TestType.Acceptance)]
 		public void Test_C122187 ()
 		{
-			var win = OpenFile (tData + "06.02.dxf", close: false);
+			var win = OpenFile (tData + "06.02.dxf", adminMode: false);
 			// Deleting a bend line changes the drawing itself, not the bending data.
 			RunScript ("Flux.Hub.SetSelection(Flux.PartEditor.Current.Part.Dwg.Entities.First(a=>a is Flux.E2Bendline), Flux.EModifiers.None)");
 			var win2 = Utils.WaitForGlob (win, 5);
@@ -300,7 +300,7 @@ namespace FluxTester;
 		[Test (26, "Unsaved changes dialog should be displayed when there are changes to the 2d model (drawing) in a 2d part", Type = TestType.Unit | TestType.Extended)]
 		public void Test_C187996 ()
 		{
-			var win = OpenFile (tData + "06.02.dxf", close: false);
+			var win = OpenFile (tData + "06.02.dxf", adminMode: false);
 			RunScript ("Flux.Hub.SetSelection(Flux.PartEditor.Current.Part.Dwg.Entities.First(a=>a is Flux.E2Bendline), Flux.EModifiers.None)");
 			var win2 = Utils.WaitForGlob (win, 5);
 			win2.FindFirstDescendant (a => a.ByName ("Delete")).Click ();
@@ -358,7 +358,7 @@ namespace FluxTester;
 		[Test (46, "Save file dialog should be displayed when yes is selected in unsaved changes dialog.", Type = TestType.Integration)]
 		public void Test_C122207 ()
 		{
-			var win = OpenFile (tData + "06.02.dxf", close: false);
+			var win = OpenFile (tData + "06.02.dxf", adminMode: false);
 			RunScript ("Flux.Hub.SetSelection(Flux.PartEditor.Current.Part.Dwg.Entities.First(a=>a is Flux.E2Bendline), Flux.EModifiers.None)");
 			var win2 = Utils.WaitForGlob (win, 5);
 			win2.FindFirstDescendant (a => a.ByName ("Delete")).Click ();
@@ -379,7 +379,7 @@ namespace FluxTester;
 		[Test (214, "Unsaved changes dialog should be displayed when 'Cell config' is edited.", Type = TestType.Unit | TestType.Extended)]
 		public void Test_C122213 ()
 		{
-			OpenFlux (close: false);
+			OpenFlux (admin: false);
 			var temp = MainWin;
 			temp.Focus ();
 			var retry = Utils.RetrySettings ();
