@@ -221,8 +221,8 @@ namespace Flit
 
         /// <summary>
         /// Both images are read as 24bpp RGB, so a palette or alpha format still compares channel
-        /// by channel. The count covers every byte, including stride padding, and one differing
-        /// pixel can add up to three bytes.
+        /// by channel. The count covers the pixel bytes of each row, not its stride padding, and one
+        /// differing pixel can add up to three bytes.
         /// </summary>
         public static bool CompareBitmaps(Bitmap refbmp, Bitmap tbmp, double similar = 100)
         {
@@ -239,7 +239,7 @@ namespace Flit
             tbmp.UnlockBits(testData);
             refbmp.UnlockBits(referData);
             for (int i = 0; i < referBytes.Length; ++i)
-                if (referBytes[i] != testBytes[i])
+                if (referBytes[i] != testBytes[i] && i % Math.Abs(referData.Stride) < refbmp.Width * 3)
                     ++diffCount;
             // Passes when the percentage of differing bytes is at most 100 - similar. For example,
             // with similar 99 and 30000 bytes, up to 300 may differ.

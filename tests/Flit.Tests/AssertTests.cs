@@ -93,9 +93,9 @@ public class ReferenceFileTests : RunnerTest
     [Fact]
     public void BitmapsPassWithinTheSimilarityAndFailPastIt()
     {
-        string Save(string name, Color corner)
+        string Save(string name, Color corner, int width = 20)
         {
-            using var bitmap = new Bitmap(20, 20);
+            using var bitmap = new Bitmap(width, width);
             using (var g = Graphics.FromImage(bitmap))
                 g.Clear(Color.White);
             bitmap.SetPixel(0, 0, corner);
@@ -109,5 +109,7 @@ public class ReferenceFileTests : RunnerTest
         var output = Save("out.png", Color.Black);
         Flit.Assert.AreBitmapsEqual(reference, output, 99);
         Assert.Throws<AssertFailedException>(() => Flit.Assert.AreBitmapsEqual(reference, output));
+        // Rows of a 10x10 image are 30 pixel bytes and 2 of padding: the padding is not counted, so the same pixels pass.
+        Flit.Assert.AreBitmapsEqual(Save("padded.png", Color.Red, 10), Save("padded.out.png", Color.Red, 10));
     }
 }
