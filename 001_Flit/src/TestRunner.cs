@@ -776,6 +776,8 @@ namespace Flit
                             Failed.Add(testId);
                             if (DoMonitor(Phase.TestFailed, strTest, testId) == false)
                                 return;
+                            if (StopOnFailure)
+                                StopTests = true;
                         }
                         else
                         {

@@ -144,12 +144,12 @@ public class RunnerTests : RunnerTest
     }
 
     [Fact]
-    public void StopOnFailureEndsTheRunAfterTheFirstCrash()
+    public void StopOnFailureEndsTheRunAtTheFirstFailureOfAnyKind()
     {
         TestRunner.StopOnFailure = true;
         Gather("Run").RunTests();
 
-        Assert.Equal((TestRunner.Phase.TestCrash, "expected with the wrong tag", 933), Told[^2]);
+        Assert.Equal((TestRunner.Phase.TestFailed, "expected not thrown", 932), Told[^2]);
         Assert.Equal(TestRunner.Phase.RunComplete, Told[^1].Phase);
     }
 
