@@ -173,7 +173,7 @@ namespace Flit
 		{
 			get
 			{
-				return LastID;
+				return LastID + 1;
 			}
 		}
 
@@ -305,7 +305,7 @@ namespace Flit
 			foreach (Fixture fixture in mFixtures)
 			{
 				// Every kept fixture has at least one test, so Last() cannot fail. NextID returns
-				// the largest test ID found, not that value plus one.
+				// the largest test ID found plus one.
 				Test largestID = fixture.Tests.OrderBy(a => a.Id).Last();
 				if (largestID.Id > LastID)
 					LastID = largestID.Id;

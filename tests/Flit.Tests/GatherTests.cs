@@ -47,7 +47,7 @@ public class GatherTests : RunnerTest
         Assert.Equal(new[] { 921, 922 }, runner.Fixtures.Single(a => a.Id == 920).Tests.Select(a => a.Id).OrderBy(a => a));
         var order = runner.Fixtures.Select(a => (a.Module, a.Subsystem)).ToList();
         Assert.Equal(order.OrderBy(a => a.Module).ThenBy(a => a.Subsystem), order);
-        Assert.Equal(Ids(runner).Max(), runner.NextID);
+        Assert.Equal(Ids(runner).Max() + 1, runner.NextID);
     }
 
     [Fact]
