@@ -140,7 +140,7 @@ namespace Flit
         private static void AreClose(double a, double b, double fThreshold, string msg, params object[] args)
         {
             // The threshold is inclusive, so a difference exactly equal to it passes.
-            if (Math.Abs(a - b) > fThreshold)
+            if (double.IsNaN(a) || double.IsNaN(b) || Math.Abs(a - b) > fThreshold)
             {
                 var msgs = new List<string> { $"Assert.AreClose failed: {a} and {b} are not within {fThreshold}" };
                 if ((msg = string.Format(msg, args)).Length > 0)
@@ -302,8 +302,7 @@ namespace Flit
             // check if they've been explored yet, can't reference directly unless completely visited
             var aseen = aVisited.Contains(a);
             var bseen = bVisited.Contains(b);
-            if (aseen != bseen) return false; // one already seen, not the other
-            if (aseen) return true;
+            if (aseen && bseen) return true; // both already seen; otherwise compare the contents
             var ap = a.GetType(); var bp = b.GetType();
             if (ap != bp) {
                 msgs.Add($"Types different: <{ap.Name}>, <{bp.Name}>");
