@@ -658,9 +658,31 @@ namespace Flit
                 }
                 // When the fixture is marked Skip no instance is built, so FixtureInitialize gets
                 // a null target here; this only works if the method is static, otherwise the
-                // invoke throws out of RunTests.
+                // invoke fails and the fixture is reported as crashed.
                 if (fixture.FixtureInitialize != null)
-                    RunMethod(fixtureObj, fixture.FixtureInitialize);
+                {
+                    try
+                    {
+                        RunMethod(fixtureObj, fixture.FixtureInitialize);
+                    }
+                    catch (Exception e)
+                    {
+                        mLastException = (e as TargetInvocationException)?.InnerException ?? e;
+                        if (fixtureObj is IDisposable)
+                        {
+                            try
+                            {
+                                ((IDisposable)fixtureObj).Dispose();
+                            }
+                            catch (Exception)
+                            {
+                            }
+                        }
+                        if (DoMonitor(Phase.FixtureCrash, strFixture, fixture.Id) == false)
+                            return;
+                        continue;
+                    }
+                }
 
                 foreach (var test in fixture.Tests)
                 {
@@ -718,7 +740,15 @@ namespace Flit
                     {
                         if (fixture.TearDown != null)
                         {
-                            RunMethod(fixtureObj, fixture.TearDown);
+                            try
+                            {
+                                RunMethod(fixtureObj, fixture.TearDown);
+                            }
+                            catch (Exception e)
+                            {
+                                if (testException == null)
+                                    mLastException = testException = (e as TargetInvocationException)?.InnerException ?? e;
+                            }
                         }
                     }
 
@@ -798,7 +828,16 @@ namespace Flit
 
                 if (fixture.FixtureCleanUp != null)
                 {
-                    RunMethod(fixtureObj, fixture.FixtureCleanUp);
+                    try
+                    {
+                        RunMethod(fixtureObj, fixture.FixtureCleanUp);
+                    }
+                    catch (Exception e)
+                    {
+                        mLastException = (e as TargetInvocationException)?.InnerException ?? e;
+                        if (DoMonitor(Phase.FixtureCrash, strFixture, fixture.Id) == false)
+                            return;
+                    }
                 }
 
                 // FixtureSuffix is only reported for fixtures that implement IDisposable; an error
