@@ -429,7 +429,7 @@ namespace FluxTester
                 Assert.AreTextFilesEqual(Utils.tData + "acb.txt", tempPath + "temp.txt");
 				// Clicking this again turns off the quality check, and the second dump must differ
 				// as acb1.txt says.
-				bend.FindFirstChild (cf => cf.ByName ("ACB Quality Check")).Click ();
+				bend.FindFirstChild (cf => cf.ByName ("ACB Quality")).Click ();
                 Utils.DumpAutomationElement(bend);
                 Assert.AreTextFilesEqual(Utils.tData + "acb1.txt", tempPath + "temp.txt");
 			}
@@ -473,7 +473,7 @@ namespace FluxTester
                     // With ACB2SensorLength at 1000, bend 1 should use two sensors and the longer
                     // bend 2 three. The fourth edit field in the punch panel shows the sensor
                     // count.
-                    string settings = "(FluxSettings) { ACBSystems:[ Laser Wireless Classic ] UseACBSpeedAsDefault:True  ACB2SensorLength:1000 } }";
+                    string settings = "(FluxSettings) { Bend:{ ACBSystems:[ Laser Wireless Classic ] UseACBSpeedAsDefault:True  ACB2SensorLength:1000 } }";
                     AutomationElement flux = Utils.PerformBendTech(Utils.tData + "C84325.dxf", "120057", settings);
                     AutomationElement navigator = Utils.ExpandBendNavigator();
                     int x = navigator.FindFirstDescendant(cf => cf.ByName("1")).GetClickablePoint().X;
