@@ -469,8 +469,8 @@ namespace FluxTester
 
 			// The first field must match between bend 1 and bend 2 after Copy to Next.
 			Assert.AreEqual (originalVal, newVal);
-			Assert.True (pz1.Text != pzz1.Text, "p.Text != p1.Text");
-			Assert.True (pz2.Text != pzz2.Text, "r.Text != r1.Text");
+			Assert.True (pz1.Text == pzz1.Text, "p.Text == p1.Text");
+			Assert.True (pz2.Text == pzz2.Text, "r.Text == r1.Text");
 		}
 
 		[Test(4519, "Flux should position back gauge for Duct model", Type = TestType.Automated)]
