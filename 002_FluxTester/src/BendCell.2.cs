@@ -213,7 +213,7 @@ namespace FluxTester
             var commands = new List<string> {
                 "var t = Flux.PartEditor.Current.Part.BendTech;",
                 "t.Settings.View.ShowBendGuard = Flux.EShading.Off;",
-                "t.SimulateTo (t.Ops[0], Flux.EBPhase.Bending, 0)",
+                "t.SimulateTo (t.Ops[0], Flux.EBPhase.Bending, 0);",
                 "var result = \"\"; foreach (var i in t.Ops[0].Steps) {result += i.ToString();}"
             };
             var result = Utils.RunScriptWithOutput (commands);
