@@ -242,9 +242,8 @@ internal partial class BendCell
         Utils.SelectBendCellGripper();
         glob	= Utils.WaitForGlob();
         var		ol1	= Utils.FindElement (() => glob.FindAllChildren (a => a.ByControlType (FlaUI.Core.Definitions.ControlType.ComboBox))[0].AsComboBox());
-        // This reads the combo box found before recompute, not ol1; the comparison works only
-        // while that element still resolves to the reopened glob.
-        var     name1 = ol.SelectedItem.Name;
+        // This reads the combo box found in the glob reopened after recompute.
+        var     name1 = ol1.AsComboBox().SelectedItem.Name;
         Assert.True (name == name1, "name == name1");
     }
 
