@@ -105,6 +105,7 @@ namespace FluxTester
       w.FindFirstChild().Click();
       nav.FindFirstDescendant (a => a.ByName ("Gauges")).Click();
       gauge=Utils.WaitForGlob (w,5);
+      comboFiles=gauge.FindAllChildren(a=>a.ByControlType(ControlType.ComboBox)) [2].AsComboBox();
       Assert.AreEqual (comboFiles.SelectedItem.Name, "Small-Part B23");
     }
     
