@@ -81,9 +81,9 @@ partial class BendCell
 		partGlob = Utils.WaitForGlob ();
 		partGlob.FindFirstChild (a => a.ByName ("• RG-Stations")).Click ();
 		partGlob = Utils.WaitForGlob ();
-		// sidesCombo was found in the first RG-Stations glob and is not looked up again after
-		// reopening, so this check reads the element held since before the part was reopened, not
-		// the newly opened glob.
+		// sidesCombo is looked up again in the newly opened RG-Stations glob, so this check reads
+		// the value kept after the part was reopened.
+		sidesCombo = partGlob.FindFirstChild ("Stations").AsComboBox ();
 		Assert.AreEqual (((AutomationElement)sidesCombo.SelectedItem).Name, "Left");
 	}
 
@@ -206,8 +206,9 @@ partial class BendCell
 		bendCell.FindFirstChild ("Navigator").FindFirstDescendant (a => a.ByName ("2")).Click ();
 		partGlob = Utils.WaitForGlob ();
 		Assert.IsNotNull (partGlob.FindFirstChild (a => a.ByName ("Suction")), "Suction glob is not displayed");
-		// cups is the element found under part P's gripper glob. After the navigator moves to op
-		// "2", only the Suction entry is looked up again, so this check reads the earlier element.
+		// After the navigator moves to op "2", cups is looked up again in the new glob, so this
+		// check reads the cup type shown for that op.
+		cups = partGlob.FindFirstChild ("CupType").AsComboBox ();
 		Assert.AreEqual (((AutomationElement)cups.SelectedItem).Name, "SAXM60");
 	}
 
@@ -235,8 +236,8 @@ partial class BendCell
 
         part = bendCell.FindFirstChild ("Navigator").FindFirstDescendant (a => a.ByName ("D1"));
 		part.DoubleClick ();
-		// partGlob still refers to the glob fetched before D1 was double-clicked. No WaitForGlob
-		// is called here, so the Regrip combo is looked up under that earlier element.
+		partGlob = Utils.WaitForGlob ();
+		// The Regrip combo is looked up in the glob opened for D1.
 		FlaUI.Core.AutomationElements.ComboBox regrip = partGlob.FindFirstChild ("Regrip").AsComboBox ();
 		// "<Add...>" on deposit D1 creates a second regrip, R2, after all bends. The same
 		// restriction must hold for it.
@@ -245,8 +246,8 @@ partial class BendCell
 
 		part = bendCell.FindFirstChild ("Navigator").FindFirstDescendant (a => a.ByName ("R2"));
 		part.DoubleClick ();
-        // As with D1, no new glob is awaited after R2 opens, so RegripMethod is looked up under
-        // the same earlier partGlob.
+        partGlob = Utils.WaitForGlob ();
+        // As with D1, RegripMethod is looked up in the glob opened for R2.
         method = partGlob.FindFirstChild("RegripMethod").AsComboBox();
         method.Expand ();
 		Assert.True (method.FindFirstDescendant (a => a.ByName ("During Bend")) == null, "method.FindFirstDescendant (a => a.ByName (\"During Bend\")) == null");
