@@ -224,7 +224,7 @@ namespace FluxTester
 
             // The point (-0.41, 102) is where the changed chamfer takes effect with a corner
             // offset of 30.
-            cut.ClickChangeChamfer();
+            bevel.ClickChangeChamfer();
 
             bevel.ChamferAngle = "0";
             bevel.CornerOffset = "30";
