@@ -102,6 +102,7 @@ namespace FluxTester
             // from the box background.
             var color = bmp.GetPixel(bmp.Width / 2, bmp.Height / 2);
             bmp.Dispose();
+            var helpText = helpTip.HelpText;
 
             // Clicking the editor's first child starts closing it; because edits were made, a
             // "Materials Changed" prompt appears and "No" is chosen so the database stays
@@ -113,7 +114,7 @@ namespace FluxTester
 
             //check color and text
             Assert.AreEqual(color.ToArgb(), -1211097);
-            Assert.AreEqual(helpTip.HelpText, "'new' is the name/alias for another material");
+            Assert.AreEqual(helpText, "'new' is the name/alias for another material");
        }
 
         [Test(93, "Same material display name used elsewhere", Type = Flit.TestType.RegressionNightly)]
