@@ -163,6 +163,7 @@ namespace FluxTester {
                 Assert.IsNotNull(dlg, "");
                 Thread.Sleep(500);
 
+                bool fluxExited = false;
                 try {
                     // Modify inventory dimensions
                     AutomationElement[] tb = dlg.FindAllDescendants();
@@ -185,6 +186,7 @@ namespace FluxTester {
                     // If Flux exited after the dialog closed, the cached handles are cleared so
                     // the next RunFXCommand starts a new instance.
                     if (Process.GetProcessesByName("Flux").Length == 0) {
+                        fluxExited = true;
                         Utils.App = null;
                         Utils.MainWin = null;
                     }
@@ -200,10 +202,12 @@ namespace FluxTester {
                     Assert.True(lines.Contains("Target=BGrippers/priority.csv"));
                 } finally {
                     // Revert changes                
-                    dlg = window.FindFirstChild(cf => cf.ByName("BGrippersDlg"));
-                    // Null-conditional because the dialog is normally already closed; it is only
-                    // still open if an earlier step failed.
-                    dlg?.FindFirstChild().Click(); // close the dialog
+                    if (!fluxExited) {
+                        dlg = window.FindFirstChild(cf => cf.ByName("BGrippersDlg"));
+                        // Null-conditional because the dialog is normally already closed; it is only
+                        // still open if an earlier step failed.
+                        dlg?.FindFirstChild().Click(); // close the dialog
+                    }
                 }
             }
         }
