@@ -53,18 +53,30 @@ internal class CornerTreatmentGlob
     }
 
     public CutUtils.ECornerTreatment CornerTreatment {
-        // The parse expects the combo text to match an enum member name exactly; a display text
-        // with spaces such as "Do Nothing" will throw here.
-        get => System.Enum.Parse<CutUtils.ECornerTreatment> (GlobHelper.GetComboBox(mGlob, "CornerTreatment"));
+        // The display text "Do Nothing" is mapped back to its enum value; any other combo text
+        // must match an enum member name exactly.
+        get => GlobHelper.GetComboBox(mGlob, "CornerTreatment") switch
+        {
+            "Do Nothing" => CutUtils.ECornerTreatment.DoNothing,
+            var s => System.Enum.Parse<CutUtils.ECornerTreatment> (s),
+        };
         // DoNothing is the only value whose display text differs from its enum name, so it alone
         // needs mapping.
         set => GlobHelper.SetComboBox(mGlob, "CornerTreatment", value == CutUtils.ECornerTreatment.DoNothing ? "Do Nothing" : value.ToString ());
     }
 
     public CutUtils.EBevelCornerTreatment BevelCornerTreatment {
-        // The setter writes display texts like "Sharp corner", which Enum.Parse cannot read back,
-        // so reading after setting these values will throw.
-        get => System.Enum.Parse<CutUtils.EBevelCornerTreatment> (GlobHelper.GetComboBox(mGlob, "BevelCornerTreatment"));
+        // The setter writes display texts like "Sharp corner", which are mapped back to their
+        // enum values here.
+        get => GlobHelper.GetComboBox(mGlob, "BevelCornerTreatment") switch
+        {
+            "Sharp corner"              => CutUtils.EBevelCornerTreatment.SharpCorner,
+            "Conical rounding"          => CutUtils.EBevelCornerTreatment.ConicalRounding,
+            "Sharp corner with looping" => CutUtils.EBevelCornerTreatment.Looping,
+            "Rounded corner"            => CutUtils.EBevelCornerTreatment.CylindricalRounding,
+            "Conical corner"            => CutUtils.EBevelCornerTreatment.ConicalPoint,
+            var s => System.Enum.Parse<CutUtils.EBevelCornerTreatment> (s),
+        };
         // Display texts must match the combo items exactly; any value not listed maps to an empty
         // string.
         set => GlobHelper.SetComboBox(mGlob, "BevelCornerTreatment", value switch 
