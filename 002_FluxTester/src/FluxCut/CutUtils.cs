@@ -83,8 +83,8 @@ public static class CutUtils {
 
     /// <summary>
     /// Clones the laser page under a new name and returns the page names found in brackets on the
-    /// 2mm sheet entries under the "1.0038" tree node. The result is lazy: it is read from UI
-    /// elements only when enumerated, which happens after ESCAPE has been sent.
+    /// 2mm sheet entries under the "1.0038" tree node. The names are read from UI elements before
+    /// ESCAPE is sent.
     /// </summary>
     public static IEnumerable<string> CloneLaserPage(string clonedLTTName) {
         Utils.Type('l');// change to job tab page
@@ -104,8 +104,8 @@ public static class CutUtils {
         var cloneLTT = tree.FindFirstChild(cf => cf.ByName("1.0038"));
         var sheets = cloneLTT.FindAllChildren().Where(a => a.Name.Contains("2mm"));
         // Takes the text between the first pair of brackets, e.g. "Sheet 2mm (P12)" gives "P12". A
-        // name with no '(' throws when enumerated.
-        var clonePages = sheets.Select(a => a.Name.Split('(', ')')[1]);
+        // name with no '(' throws.
+        var clonePages = sheets.Select(a => a.Name.Split('(', ')')[1]).ToList();
         Utils.Type(Utils.KeyShort.ESCAPE);
         return clonePages;
     }
@@ -340,7 +340,7 @@ public static class CutUtils {
         const int timeout = 5000;
         string[] script = [
             "StringBuilder layData = new ();",
-            "Flux.Layout.Current.Dump (layData)",
+            "Flux.Layout.Current.Dump (layData);",
             "var result = layData.ToString ();"
         ];
         var actualOutput = Utils.RunScriptWithOutput(script, timeout);
