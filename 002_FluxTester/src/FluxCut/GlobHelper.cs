@@ -13,6 +13,11 @@ internal static class GlobHelper {
         _ => value.ToString()
     };
 
+    /// <summary>
+    /// Turns a cutting condition's display text back into its value, the inverse of ParseCC.
+    /// </summary>
+    public static CutUtils.ECutCondition ReadCC(string text) => Enum.GetValues<CutUtils.ECutCondition>().First(v => ParseCC(v) == text);
+
     public static void SetTextBox(this AutomationElement glob, string automationId, string value) {
         var tb = glob.FindFirstChild(automationId) ?? throw new InvalidOperationException($"TextBox '{automationId}' not found in {glob.Name}");
         tb.AsTextBox().Text = value;

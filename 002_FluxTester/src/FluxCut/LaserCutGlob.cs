@@ -85,10 +85,10 @@ internal class LaserCutGlob
     /// </summary>
     public CutUtils.EPierce PierceType { get => Enum.Parse<CutUtils.EPierce>( GlobHelper.GetComboBox( mGlob, "PierceType" ) ); set => GlobHelper.SetComboBox( mGlob, "PierceType", value.ToString() ); }
     /// <summary>
-    /// The setter maps the value through ParseCC rather than ToString, while the getter still
-    /// parses the displayed text as an enum name.
+    /// The setter maps the value through ParseCC rather than ToString, and the getter maps the
+    /// displayed text back through ParseCC.
     /// </summary>
-    public CutUtils.ECutCondition CutCondition { get => Enum.Parse<CutUtils.ECutCondition>( GlobHelper.GetComboBox( mGlob, "CutCondition" ) ); set => GlobHelper.SetComboBox( mGlob, "CutCondition", GlobHelper.ParseCC(value) ); }
+    public CutUtils.ECutCondition CutCondition { get => GlobHelper.ReadCC( GlobHelper.GetComboBox( mGlob, "CutCondition" ) ); set => GlobHelper.SetComboBox( mGlob, "CutCondition", GlobHelper.ParseCC(value) ); }
     public string AppLen { get => GlobHelper.GetTextBox( mGlob, "AppLength" ); set => GlobHelper.SetTextBox( mGlob, "AppLength", value ); }
     public string AppRadius { get => GlobHelper.GetTextBox( mGlob, "AppRadius" ); set => GlobHelper.SetTextBox( mGlob, "AppRadius", value ); }
     public string AppAngle { get => GlobHelper.GetTextBox( mGlob, "AppAngle" ); set => GlobHelper.SetTextBox( mGlob, "AppAngle", value ); }
@@ -104,7 +104,7 @@ internal class LaserCutGlob
     public CutUtils.EAcceleration Acceleration { get => Enum.Parse<CutUtils.EAcceleration>( GlobHelper.GetComboBox( mGlob, "Acceleration" ) ); set => GlobHelper.SetComboBox( mGlob, "Acceleration", value.ToString() ); }
     public CutUtils.EDynamics Dynamics { get => Enum.Parse<CutUtils.EDynamics>( GlobHelper.GetComboBox( mGlob, "Dynamics" ) ); set => GlobHelper.SetComboBox( mGlob, "Dynamics", value.ToString() ); }
     public CutUtils.EBeamOffset BeamOffset { get => Enum.Parse<CutUtils.EBeamOffset>( GlobHelper.GetComboBox( mGlob, "BeamOffset" ) ); set => GlobHelper.SetComboBox( mGlob, "BeamOffset", value.ToString() ); }
-    public CutUtils.ECutCondition AltCutCondition { get => Enum.Parse<CutUtils.ECutCondition>( GlobHelper.GetComboBox( mGlob, "AltCutCondition" ) ); set => GlobHelper.SetComboBox( mGlob, "AltCutCondition", GlobHelper.ParseCC(value) ); }
+    public CutUtils.ECutCondition AltCutCondition { get => GlobHelper.ReadCC( GlobHelper.GetComboBox( mGlob, "AltCutCondition" ) ); set => GlobHelper.SetComboBox( mGlob, "AltCutCondition", GlobHelper.ParseCC(value) ); }
     public string CornerOffset { get => GlobHelper.GetTextBox( mGlob, "CornerOffset" ); set => GlobHelper.SetTextBox( mGlob, "CornerOffset", value ); }
     public string ChamferAngle { get => GlobHelper.GetTextBox( mGlob, "ChamferAngle" ); set => GlobHelper.SetTextBox( mGlob, "ChamferAngle", value ); }
     public string TopChamferAngle { get => GlobHelper.GetTextBox( mGlob, "ChamferAngleTop" ); set => GlobHelper.SetTextBox( mGlob, "ChamferAngleTop", value ); }
