@@ -17,9 +17,9 @@ internal class LayoutGlob
 
     public static LayoutGlob Open(bool viaPcmtGlob = false)
     {
-        // Escape is always sent here, even when coming from the placement glob, before waiting for
+        // Escape is sent here only when not coming from the placement glob, before waiting for
         // the new glob.
-        Utils.Type (Utils.KeyShort.ESCAPE);
+        if (!viaPcmtGlob) Utils.Type (Utils.KeyShort.ESCAPE);
         // With viaPcmtGlob the "Layout" button has already changed the selection, so no script
         // runs.
         if (!viaPcmtGlob) SelectLayout();
