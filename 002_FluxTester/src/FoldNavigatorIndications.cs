@@ -371,9 +371,9 @@ namespace FluxTester
         {
             var window = PerformFoldTech (tData + "Test_C84313/Lift1.geo");
             var navigator = ExpandBendNavigator ();
-            var sPos = navigator.FindFirstDescendant (cf => cf.ByText ("4")).GetClickablePoint ().X;
-            // Only an X is given, so the hover stays on the bend label rather than a row cell.
-            MouseMove (new Point (sPos));
+            var sPos = navigator.FindFirstDescendant (cf => cf.ByText ("4")).GetClickablePoint ();
+            // The label's own point is used, so the hover stays on the bend label rather than a row cell.
+            MouseMove (sPos);
             var popup = Retry.Find (() => window.Parent.FindFirstChild (cf => cf.ByClassName ("Popup")), RetrySettings ());
             DumpAutomationElement (popup);
             Assert.AreTextFilesEqual (tData + "Test_C84313/skipToolTip.txt", tempPath + "temp.txt");
