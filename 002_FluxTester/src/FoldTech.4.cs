@@ -116,10 +116,9 @@ namespace FluxTester
         {
             AutomationElement flux = Utils.PerformFoldTech (tData + "Test_C84314/Lift2.geo", "112003", "");
             AutomationElement navigator = Utils.ExpandBendNavigator ();
-            var clickColumn = navigator.FindFirstDescendant (a => a.ByText ("4")).GetClickablePoint ().X;            
-            // Only the X of column 4 is used, with Y left at zero, so the mouse lands wherever
-            // that point maps to rather than on a chosen row.
-            Utils.MouseMove (new Point (clickColumn));
+            var clickColumn = navigator.FindFirstDescendant (a => a.ByText ("4")).GetClickablePoint ();            
+            // The mouse is moved onto the column 4 header itself, so it rests on a navigator cell.
+            Utils.MouseMove (clickColumn);
             AutomationElement toolTip = Utils.FindTooltip ("-90");
             Utils.DumpAutomationElement (toolTip.Parent);
             Assert.AreTextFilesEqual (tData + @"Test_C84314/toolTip.txt", tempPath + @"temp.txt");
