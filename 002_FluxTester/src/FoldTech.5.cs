@@ -41,7 +41,7 @@ internal partial class FoldTech
             // 'Horn Retract' is visible only once the advanced section is open. Clicking
             // 'Advanced' when that section is already open would toggle it shut, so the click
             // happens only when the field is missing.
-            if (g.FindFirstChild (a => a.ByName ("Horn Retract")) == null)
+            if (g.FindFirstDescendant (a => a.ByName ("Horn Retract")) == null)
                 g.FindFirstChild (a => a.ByName ("Advanced")).Click ();
             // Searches descendants rather than children so that the option is caught wherever the
             // advanced section places it.
@@ -139,7 +139,7 @@ internal partial class FoldTech
             var rt = Utils.PerformFoldTech (tData + "Test_C150583/C150583.dxf", "110005", s);
             Utils.MouseClickAtNavigator ("2", "Blank-holder");
             var g = Utils.WaitForGlob (rt);
-            if (g.FindFirstChild (a => a.ByName ("Horn Retract")) == null)
+            if (g.FindFirstDescendant (a => a.ByName ("Horn Retract")) == null)
                 g.FindFirstChild (a => a.ByName ("Advanced")).Click ();
             Assert.True (g.FindFirstDescendant (a => a.ByName ("Hem with ENW300")) == null);
             Utils.Type (Utils.KeyShort.ESCAPE);
@@ -232,7 +232,7 @@ internal partial class FoldTech
         wn.FindFirstDescendant (a => a.ByName ("1")).Click ();
         Utils.MouseClickAtNavigator ("1", "Blank-holder");
         var g = Utils.WaitForGlob (rt);
-        // Unlike the ENW300 tests, this looks for 'Horn Retract' among descendants. It is expected
+        // As in the ENW300 tests, this looks for 'Horn Retract' among descendants. It is expected
         // to sit inside the advanced section.
         if (g.FindFirstDescendant (a => a.ByName ("Horn Retract")) == null)
             g.FindFirstChild (a => a.ByName ("Advanced")).Click ();
