@@ -133,8 +133,8 @@ partial class FoldTech {
 		var sheaf = PerformFoldTech (tData + "C200383.dxf", "110002");
 		DumpFoldTech ();
 		// Keeps the first dump under a separate name, because the second DumpFoldTech overwrites
-		// temp.nc. File.Copy throws if C200383.nc already exists from an earlier run.
-		System.IO.File.Copy (tempPath + "temp.nc", tempPath + "C200383.nc");
+		// temp.nc. File.Copy replaces C200383.nc if it already exists from an earlier run.
+		System.IO.File.Copy (tempPath + "temp.nc", tempPath + "C200383.nc", true);
 		sheaf.FindFirstChild ("Navigator").FindFirstDescendant (a => a.ByText ("2")).DoubleClick ();
 		var glob = WaitForGlob (null, 5);
 		var prebending = glob.FindFirstChild (a => a.ByName ("Pre-bending").And (a.ByControlType (ControlType.CheckBox))).AsCheckBox ();
