@@ -216,9 +216,9 @@ namespace FluxTester
         [Test (4042, "B43: Pusher should be active with feasible part", Type = TestType.Integration)]
         public void Test_C201305 ()
         {
-            // This temporary machine is never disposed, so its settings stay active until
-            // something else resets them.
-            var f = new Utils.TmpMachine ("112005", "(FoldCAMSettings){TBCPusher:True ZBWConfig:{ BGInstalled:True }}");
+            // This temporary machine is disposed at the end of the test, so its settings stay
+            // active only while the test runs.
+            using var f = new Utils.TmpMachine ("112005", "(FoldCAMSettings){TBCPusher:True ZBWConfig:{ BGInstalled:True }}");
             Utils.PerformFoldTech (tData + $"C42135.dxf" );
             var nav = Utils.ExpandBendNavigator ();
             nav.FindFirstDescendant (a => a.ByText ("5")).Click();
@@ -304,7 +304,7 @@ namespace FluxTester
             // These settings turn on the KB40 and fold robot, which provide the pallet page that
             // the test needs.
             var s = "(FoldCAMSettings){ UsingKB40:True  HasFoldRobot:True  OpDefault:{ FGXSlack:0.05 } ZBWConfig:{ BGInstalled:True  ZbwBLPosition:Backward  ZbwBRPosition:Backward }}";
-            var file = new Utils.TmpMachine("112003", s);
+            using var file = new Utils.TmpMachine("112003", s);
             var elem = Utils.PerformFoldTech(tData + $"00.01.dxf");
             // The 'k' shortcut switches to the single part page; the stations lookup afterwards
             // confirms that the KB40 pallet page is showing.
