@@ -107,7 +107,7 @@ namespace FluxTester
 			Assert.True(dlg != null, "dlg != null");
 
 			dlg.FindFirstChild(a => a.ByName("Cancel").And(a.ByControlType(FlaUI.Core.Definitions.ControlType.Button))).Click();
-			Assert.IsNotNull(dlg, "New job dialog is not closed");
+			Assert.True(Utils.MainWin.FindFirstChild(a => a.ByName("NewJobDlg")) == null, "New job dialog is not closed");
 		}
 		[Test(1530, "Save Parts(s) from the job", Type = TestType.AUTOMATIC)]
 		public void Test_C200408()
@@ -702,10 +702,10 @@ namespace FluxTester
 			comboBox.Select("Remaining Quantity");
 			SortAscendingly(true);
 			var ascSort =
-				!IsSorted(GetJobQuantityAsInt());
+				IsSorted(GetJobQuantityAsInt());
 			SortAscendingly(false);
 			var descSort =
-				!IsSorted(GetJobQuantityAsInt(), false);
+				IsSorted(GetJobQuantityAsInt(), false);
 			Assert.True(ascSort && descSort,
 				"ascSort && descSort");
 		}
