@@ -732,7 +732,7 @@ namespace FluxTester
         {
             string[] luaScript = [
                 "StringBuilder layData = new ();",
-                "Flux.Layout.Current.Dump (layData)",
+                "Flux.Layout.Current.Dump (layData);",
                 "var result = layData.ToString ();"
                 ];
             var results = Utils.RunScriptWithOutput ([.. luaScript]);
