@@ -334,10 +334,10 @@ internal static class NestingUtils
         Utils.Type (Utils.KeyShort.RETURN);
         
         // Verify
-        var missing = parts.Where (a => FindPartRow (a).cells == null);
-        // Any requested file that still has no row is re-submitted, always as a Part load. This
+        var missing = parts.Where (a => SysIO.File.Exists (SysIO.Path.Combine (CutUtils.CutFilesPath, a)) && FindPartRow (a).cells == null).ToArray ();
+        // For a Part load, any existing requested file that still has no row is re-submitted. This
         // recursion has no limit, so a file that never appears keeps it going.
-        if (missing.Any ()) AddPartsOrLayouts (ELoadOption.Part, [.. missing]);
+        if (option == ELoadOption.Part && missing.Length > 0) AddPartsOrLayouts (ELoadOption.Part, missing);
     }
 
     // ----------------- Renesting
@@ -425,6 +425,7 @@ internal static class NestingUtils
             // The temp folder and the reference subfolder are both named after the calling test
             // method through CallerMemberName, which pairs each test with its own reference files.
             var tempPath   = Utils.tempPath + folderName;
+            if (SysIO.Directory.Exists (tempPath)) SysIO.Directory.Delete (tempPath, true);
             SysIO.Directory.CreateDirectory (tempPath);
 
             switch (type) {
