@@ -290,6 +290,7 @@ namespace FluxTester
             // Escape closes the settings so the sequence panel can be opened for the second
             // reading.
             Type (KeyShort.ESCAPE);
+            FluxCut.CutUtils.Recompute (FluxCut.CutUtils.RecomputeOption.Sequence);
             var timeAfter = GetTraverseTime ();
 
             Type (KeyShort.ESCAPE);
