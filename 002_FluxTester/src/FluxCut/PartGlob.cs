@@ -57,9 +57,9 @@ internal class PartInsertCutGlob
 
     public CutUtils.ECutCondition CutCondition
     {
-        get => Enum.Parse<CutUtils.ECutCondition>( GlobHelper.GetComboBox( mGlob, "CutCondition" ) );
-        // CutCondition setter goes through ParseCC while the getter parses the shown text as an
-        // enum name.
+        get => GlobHelper.ReadCC( GlobHelper.GetComboBox( mGlob, "CutCondition" ) );
+        // CutCondition setter goes through ParseCC and the getter maps the shown text back
+        // through it.
         set => GlobHelper.SetComboBox( mGlob, "CutCondition", GlobHelper.ParseCC(value) );
     }
 

@@ -20,7 +20,7 @@ internal class ScrapCutGlob
     public static string Name => "Scrap Cut glob";
     public CutUtils.ECutCondition Condition
     {
-        get => Enum.Parse<CutUtils.ECutCondition>( GlobHelper.GetComboBox( mGlob, "CutCondition" ) );
+        get => GlobHelper.ReadCC( GlobHelper.GetComboBox( mGlob, "CutCondition" ) );
         // Setting the condition maps the value through ParseCC, matching the other panels.
         set => GlobHelper.SetComboBox( mGlob, "CutCondition", GlobHelper.ParseCC( value ) );
     }
