@@ -26,6 +26,9 @@ public class AssertTests : RunnerTest
         var messages = Messages(() => Flit.Assert.AreEqual(new Node { Value = 1, Items = new() { 1, 2 } }, new Node { Value = 1, Items = new() { 1, 3 } }, "note {0}", 5));
         Assert.Equal(new[] { "Expected <2> Actual <3>", "Lists differ at [<1>]", "Differing Node.Items", "note 5" }, messages);
         Assert.Equal(new[] { "Types different: <Int32>, <String>" }, Messages(() => Flit.Assert.AreEqual(1, "1")));
+        // One instance standing twice in the expected graph equals two equal instances in the actual one.
+        var shared = new Node { Value = 1 };
+        Flit.Assert.AreEqual(new List<Node> { shared, shared }, new List<Node> { new Node { Value = 1 }, new Node { Value = 1 } });
     }
 
     [Fact]
@@ -33,6 +36,7 @@ public class AssertTests : RunnerTest
     {
         Flit.Assert.AreClose(1.0, 1.5, 0.5);
         Assert.Throws<AssertFailedException>(() => Flit.Assert.AreClose(1.0, 1.6, 0.5));
+        Assert.Throws<AssertFailedException>(() => Flit.Assert.AreClose(double.NaN, 1.0, 0.5));
     }
 
     [Fact]

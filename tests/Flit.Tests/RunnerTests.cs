@@ -75,6 +75,23 @@ public class RunnerTests : RunnerTest
         public void NeverRuns() { }
     }
 
+    [TestFixture(950, "Broken initialize", Module = "Throw")]
+    public class BrokenInitialize
+    {
+        [FixtureInitialize] public void FixtureInitialize() => throw new InvalidOperationException("no setup");
+        [Test(951, "never runs")] public void NeverRuns() { }
+    }
+
+    [TestFixture(955, "Broken cleanup", Module = "Throw")]
+    public class BrokenCleanUp : IDisposable
+    {
+        public static bool Disposed;
+        [Test(956, "passes until its cleanup")] public void Passes() { }
+        [TestCleanUp] public void TestCleanUp() => throw new InvalidOperationException("no test cleanup");
+        [FixtureCleanUp] public void FixtureCleanUp() => throw new InvalidOperationException("no fixture cleanup");
+        public void Dispose() => Disposed = true;
+    }
+
     [Fact]
     public void GatheredFixtureRunsAndTellsTheMonitorEachPhase()
     {
@@ -120,6 +137,20 @@ public class RunnerTests : RunnerTest
         Assert.Equal(TestRunner.Phase.FixtureCrash, outcome[940]);
         Assert.False(outcome.ContainsKey(941));
         Assert.Equal(new[] { 932, 933, 935 }, File.ReadAllLines(FailedFile).Select(int.Parse).OrderBy(a => a));
+    }
+
+    [Fact]
+    public void ThrowingLifecycleMethodsCrashTheirFixtureOrTestAndTheRunGoesOn()
+    {
+        BrokenCleanUp.Disposed = false;
+        Gather("Throw").RunTests();
+
+        Assert.Contains((TestRunner.Phase.FixtureCrash, "Broken initialize [Throw]", 950), Told);
+        Assert.DoesNotContain(Told, a => a.Id == 951);
+        Assert.Contains((TestRunner.Phase.TestCrash, "passes until its cleanup", 956), Told);
+        Assert.Contains((TestRunner.Phase.FixtureCrash, "Broken cleanup [Throw]", 955), Told);
+        Assert.True(BrokenCleanUp.Disposed);
+        Assert.Equal(TestRunner.Phase.RunComplete, Told[^1].Phase);
     }
 
     [Fact]
