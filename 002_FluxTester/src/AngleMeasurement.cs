@@ -262,7 +262,7 @@ namespace FluxTester
 					ComboBox mode = glob.FindAllChildren(cf=>cf.ByControlType(ControlType.ComboBox)) [0].AsComboBox();
 					// With the classic ACB kinds disabled, a trace this short gives mode "None".
 					// Choosing "Identify" should then flag the op as ACBLengthVeryLow.
-					Assert.AreEqual (((AutomationElement)mode.SelectedItem).Name, "None");
+					Assert.AreEqual (mode.SelectedItem.Name, "None");
 					mode.Select ("Identify");
 					mode.Collapse ();
 					string state = Utils.RunScriptWithOutput ("var result = Flux.PartEditor.Current.Part.BendTech.Ops[0].State.ToString();",5000);
@@ -300,7 +300,7 @@ namespace FluxTester
                     Utils.MouseMove(new Point (0, 0));
 					ComboBox mode = glob.FindAllChildren (cf=>cf.ByControlType (ControlType.ComboBox))[0].AsComboBox ();
 					// Unlike the very-low case, this length keeps "Identify" selected on its own.
-					Assert.AreEqual (((AutomationElement)mode.SelectedItem).Name, "Identify");
+					Assert.AreEqual (mode.SelectedItem.Name, "Identify");
 					string state = Utils.RunScriptWithOutput ("var result = Flux.PartEditor.Current.Part.BendTech.Ops[0].State.ToString();",5000);
 					Assert.AreEqual ("ACBLengthLow", state);
 					Utils.MouseMove (new Point (x, y));
@@ -358,7 +358,7 @@ namespace FluxTester
 					AutomationElement glob = Utils.WaitForGlob (doc, 5);
                     Utils.MouseMove(new Point (0, 0));
 					ComboBox mode = glob.FindAllChildren(cf => cf.ByControlType (ControlType.ComboBox))[0].AsComboBox();
-					Assert.AreEqual (((AutomationElement)mode.SelectedItem).Name, "None");
+					Assert.AreEqual (mode.SelectedItem.Name, "None");
 					mode.Select ("Identify");
 					mode.Collapse ();
 					Utils.MouseMove (x, y);
@@ -379,7 +379,7 @@ namespace FluxTester
 					AutomationElement glob = Utils.WaitForGlob (doc, 5);
 					Utils.MouseMove (new Point (0, 0));
 					ComboBox mode = glob.FindAllChildren(cf=>cf.ByControlType (ControlType.ComboBox))[0].AsComboBox();
-					Assert.AreEqual (((AutomationElement)mode.SelectedItem).Name, "None");
+					Assert.AreEqual (mode.SelectedItem.Name, "None");
 					mode.Select ("Identify");
 					mode.Collapse ();
 					Utils.MouseMove (x, y);
@@ -419,7 +419,7 @@ namespace FluxTester
 				Utils.MouseClick (x, y);
 				AutomationElement bend = Utils.WaitForGlob (flux, 5);
 				ComboBox mode = bend.FindAllChildren (cf=>cf.ByControlType (ControlType.ComboBox))[0].AsComboBox ();
-				Assert.AreEqual (((AutomationElement)mode.SelectedItem).Name, "Identify");
+				Assert.AreEqual (mode.SelectedItem.Name, "Identify");
 				mode.Select ("ACB Smart");
 				// The quality option is clicked only when no warning is shown yet, so the dumped
 				// panel state is the same whether or not the warning came up on its own.

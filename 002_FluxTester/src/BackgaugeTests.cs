@@ -501,10 +501,10 @@ namespace FluxTester
 				var backgaugeSelect = glob.FindAllChildren (f => f.ByControlType (ControlType.ComboBox)) [0].AsComboBox ();
 				// Bend 1 must open with gauge 1 selected. The clamp combo then shows that gauge's
 				// clamp position.
-				Assert.AreEqual (((AutomationElement)backgaugeSelect.SelectedItem).Name, "1");
+				Assert.AreEqual (backgaugeSelect.SelectedItem.Name, "1");
 
 				var clampSelect = glob.FindAllChildren (f => f.ByControlType (ControlType.ComboBox)) [1].AsComboBox ();
-				Assert.AreEqual (((AutomationElement)clampSelect.SelectedItem).Name, "Clamp 2");
+				Assert.AreEqual (clampSelect.SelectedItem.Name, "Clamp 2");
 			}
 		}
 
@@ -527,10 +527,10 @@ namespace FluxTester
 				Assert.IsNotNull (glob.FindFirstChild (f => f.ByName ("Gauges")), "Gauge glob is not opened");
 
 				var backgaugeSelect = glob.FindAllChildren (f => f.ByControlType (ControlType.ComboBox)) [0].AsComboBox ();
-				Assert.AreEqual (((AutomationElement)backgaugeSelect.SelectedItem).Name, "1");
+				Assert.AreEqual (backgaugeSelect.SelectedItem.Name, "1");
 
 				var clampSelect = glob.FindAllChildren (f => f.ByControlType (ControlType.ComboBox)) [1].AsComboBox ();
-				Assert.AreEqual (((AutomationElement)clampSelect.SelectedItem).Name, "Stop 2");
+				Assert.AreEqual (clampSelect.SelectedItem.Name, "Stop 2");
 
 				// Selecting gauge 2 updates the clamp combo.
 				backgaugeSelect.Select ("2");
@@ -538,7 +538,7 @@ namespace FluxTester
 				// The clamp combo is fetched again after the short wait instead of reusing the
 				// earlier reference.
 				clampSelect = glob.FindAllChildren (f => f.ByControlType (ControlType.ComboBox)) [1].AsComboBox ();
-				Assert.AreEqual (((AutomationElement)clampSelect.SelectedItem).Name, "Stop 2");
+				Assert.AreEqual (clampSelect.SelectedItem.Name, "Stop 2");
 			} finally {
                 File.Delete(fluxDataPath + "machine/120057/settings.curl");
                 File.Delete(fluxDataPath + "machine/120057/options.ini");
@@ -565,15 +565,15 @@ namespace FluxTester
 				Assert.IsNotNull (glob.FindFirstChild (f => f.ByName ("Gauges")), "Gauge glob is not opened");
 
 				var backgaugeSelect = glob.FindAllChildren (f => f.ByControlType (ControlType.ComboBox)) [0].AsComboBox ();
-				Assert.AreEqual (((AutomationElement)backgaugeSelect.SelectedItem).Name, "1");
+				Assert.AreEqual (backgaugeSelect.SelectedItem.Name, "1");
 
 				var clampSelect = glob.FindAllChildren (f => f.ByControlType (ControlType.ComboBox)) [1].AsComboBox ();
-				Assert.AreEqual (((AutomationElement)clampSelect.SelectedItem).Name, "Clamp 1");
+				Assert.AreEqual (clampSelect.SelectedItem.Name, "Clamp 1");
 
 				backgaugeSelect.Select ("2");
 				Thread.Sleep (300);
 				clampSelect = glob.FindAllChildren (f => f.ByControlType (ControlType.ComboBox)) [1].AsComboBox ();
-				Assert.AreEqual (((AutomationElement)clampSelect.SelectedItem).Name, "Stop 2");
+				Assert.AreEqual (clampSelect.SelectedItem.Name, "Stop 2");
 			} finally {
                 File.Delete(fluxDataPath + "machine/120057/settings.curl");
                 // The reload runs in the finally block, so the ClampStop option does not leak into
@@ -594,16 +594,16 @@ namespace FluxTester
 			Assert.IsNotNull (glob.FindFirstChild (f => f.ByName ("Gauges")), "Gauge glob is not opened");
 
 			var backgaugeSelect = glob.FindAllChildren (f => f.ByControlType (ControlType.ComboBox)) [0].AsComboBox ();
-			Assert.AreEqual (((AutomationElement)backgaugeSelect.SelectedItem).Name, "1");
+			Assert.AreEqual (backgaugeSelect.SelectedItem.Name, "1");
 
 			var clampSelect = glob.FindAllChildren (f => f.ByControlType (ControlType.ComboBox)) [1].AsComboBox ();
 			// With no strategy setting, the extruded part 00.01 defaults to Stop 2 on both gauges.
-			Assert.AreEqual (((AutomationElement)clampSelect.SelectedItem).Name, "Stop 2");
+			Assert.AreEqual (clampSelect.SelectedItem.Name, "Stop 2");
 
 			backgaugeSelect.Select ("2");
 			Thread.Sleep (300);
 			clampSelect = glob.FindAllChildren (f => f.ByControlType (ControlType.ComboBox)) [1].AsComboBox ();
-			Assert.AreEqual (((AutomationElement)clampSelect.SelectedItem).Name, "Stop 2");
+			Assert.AreEqual (clampSelect.SelectedItem.Name, "Stop 2");
 		}
 
 		[Test(5022, "Backgauge clamping default: box part", Type = TestType.Automated)]
@@ -618,17 +618,17 @@ namespace FluxTester
 			Assert.IsNotNull (glob.FindFirstChild (f => f.ByName ("Gauges")), "Gauge glob is not opened");
 
 			var backgaugeSelect = glob.FindAllChildren (f => f.ByControlType (ControlType.ComboBox)) [0].AsComboBox ();
-			Assert.AreEqual (((AutomationElement)backgaugeSelect.SelectedItem).Name, "1");
+			Assert.AreEqual (backgaugeSelect.SelectedItem.Name, "1");
 
 			var clampSelect = glob.FindAllChildren (f => f.ByControlType (ControlType.ComboBox)) [1].AsComboBox ();
 			// With no strategy setting, the box part 00.16 defaults to Clamp 1 on gauge 1 and Stop
 			// 2 on gauge 2.
-			Assert.AreEqual (((AutomationElement)clampSelect.SelectedItem).Name, "Clamp 1");
+			Assert.AreEqual (clampSelect.SelectedItem.Name, "Clamp 1");
 
 			backgaugeSelect.Select ("2");
 			Thread.Sleep (300);
 			clampSelect = glob.FindAllChildren (f => f.ByControlType (ControlType.ComboBox)) [1].AsComboBox ();
-			Assert.AreEqual (((AutomationElement)clampSelect.SelectedItem).Name, "Stop 2");
+			Assert.AreEqual (clampSelect.SelectedItem.Name, "Stop 2");
 		}
 	}
 }

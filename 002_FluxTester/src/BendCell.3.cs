@@ -236,13 +236,13 @@ namespace FluxTester
 				var configMC = children [gripperIdx + 1].AsComboBox ();
 				// A fresh bend tech must start on "Default"; the saved config only counts as
 				// reusable if selecting it by name restores the edited values below.
-				Assert.AreEqual (((AutomationElement)configMC.SelectedItem).Name, "Default");
+				Assert.AreEqual (configMC.SelectedItem.Name, "Default");
 				configMC.Select (gripper_new + "_1");
 				configMC.Collapse ();
 				glob.FindFirstChild (a => a.ByName ("Suction")).Click (false);
 				glob = Utils.WaitForGlob (timeout:5);
 				suctionMC = glob.FindAllChildren (a => a.ByControlType (FlaUI.Core.Definitions.ControlType.ComboBox)) [2].AsComboBox ();
-				Assert.AreEqual (((AutomationElement)suctionMC.SelectedItem).Name, "SAB80");
+				Assert.AreEqual (suctionMC.SelectedItem.Name, "SAB80");
 				glob.FindFirstChild (a => a.ByName ("Gripper")).Click (false);
 				glob = Utils.WaitForGlob (timeout:5);
 				glob.FindFirstDescendant (a => a.ByName ("Configure")).Click (false);

@@ -71,7 +71,7 @@ partial class BendCell
 		FlaUI.Core.AutomationElements.ComboBox sidesCombo = partGlob.FindFirstChild ("Stations").AsComboBox ();
 		// A new station regrip defaults to "Both" stations. The value is then changed to "Left" so
 		// that persistence can be checked after reopening R1.
-		Assert.AreEqual (((AutomationElement)sidesCombo.SelectedItem).Name, "Both");
+		Assert.AreEqual (sidesCombo.SelectedItem.Name, "Both");
 		sidesCombo.Select ("Left");
         // Clicking the glob's first child is used to close it before the part is reopened.
         partGlob.FindFirstChild ().Click ();
@@ -84,7 +84,7 @@ partial class BendCell
 		// sidesCombo is looked up again in the newly opened RG-Stations glob, so this check reads
 		// the value kept after the part was reopened.
 		sidesCombo = partGlob.FindFirstChild ("Stations").AsComboBox ();
-		Assert.AreEqual (((AutomationElement)sidesCombo.SelectedItem).Name, "Left");
+		Assert.AreEqual (sidesCombo.SelectedItem.Name, "Left");
 	}
 
 	[Test (5039, @"Clamp+Station regrip method should not be available if the suction cup height is changed", Type=TestType.Automatic)]
@@ -159,7 +159,7 @@ partial class BendCell
         FlaUI.Core.AutomationElements.ComboBox suctionCombo = gripper.FindFirstChild ("CupType").AsComboBox ();
 		// Picking MultigripperM/150 must set the cup type to SAXM115 by default, with no explicit
 		// cup choice.
-		Assert.AreEqual(((AutomationElement)suctionCombo.SelectedItem).Name,"SAXM115");
+		Assert.AreEqual(suctionCombo.SelectedItem.Name,"SAXM115");
 	}
 
 	[Test (5041, @"Lean Edition: can move left regrip console upto 2020mm", Type=TestType.Automatic)]
@@ -209,7 +209,7 @@ partial class BendCell
 		// After the navigator moves to op "2", cups is looked up again in the new glob, so this
 		// check reads the cup type shown for that op.
 		cups = partGlob.FindFirstChild ("CupType").AsComboBox ();
-		Assert.AreEqual (((AutomationElement)cups.SelectedItem).Name, "SAXM60");
+		Assert.AreEqual (cups.SelectedItem.Name, "SAXM60");
 	}
 
 	[Test (5043, @"Regrip during bend option should NOT be displayed for the regrip before/after all bend ops", Type=TestType.Automatic)]

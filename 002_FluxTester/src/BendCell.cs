@@ -180,7 +180,7 @@ namespace FluxTester
 			Utils.SelectBendCellGripper ();
 			glob = Utils.WaitForGlob (part, 5);
 			glob.FindFirstChild(a => a.ByClassName("TextBox")).AsTextBox().Text = "-52";
-			Utils.Type ((FlaUI.Core.WindowsAPI.VirtualKeyShort)FlaUI.Core.WindowsAPI.VirtualKeyShort.ESCAPE);
+			Utils.Type (FlaUI.Core.WindowsAPI.VirtualKeyShort.ESCAPE);
 			Thread.Sleep (300);
 			Mouse.MoveTo (part.FindFirstChild ().GetClickablePoint ());
 

@@ -376,7 +376,7 @@ ACBLaser = 0");
             ComboBox comboBox = selectElement[2].AsComboBox ();
             // The strategy must start as "Unhook"; otherwise the switch to "No extraction" would
             // not be the only change.
-            Assert.AreEqual (((AutomationElement)comboBox.SelectedItem).Name, "Unhook");
+            Assert.AreEqual (comboBox.SelectedItem.Name, "Unhook");
             // "Up with Ram" appears only with the current strategy and is checked before the
             // selection changes.
             var up = glob.FindFirstChild (a => a.ByName ("Up with Ram"));
@@ -1070,7 +1070,7 @@ Utils.MouseMove (new System.Drawing.Point (0, 0));
 // The first ComboBox must start at "None". Choosing "Identify" turns on the laser, which creates
 // the rail collision.
 var selectElement = main.FindAllChildren (a => a.ByControlType (ControlType.ComboBox))[0].AsComboBox ();
-Assert.AreEqual (((AutomationElement)selectElement.SelectedItem).Name, "None");
+Assert.AreEqual (selectElement.SelectedItem.Name, "None");
 selectElement.Select ("Identify");
 selectElement.Collapse ();
 Utils.MouseMove (X, Y);
@@ -1114,7 +1114,7 @@ var selectElement = glob.FindFirstChild (a => a.ByClassName ("ComboBox")).AsComb
 Assert.IsNotNull (selectElement, "Processing dropdown not displayed");
 var t = selectElement.SelectedItem;
 // The dropdown must start at "Standard" so the overload change comes from Coining alone.
-Assert.AreEqual (((AutomationElement)t).Name, "Standard");
+Assert.AreEqual (t.Name, "Standard");
 selectElement.Select ("Coining");
 Utils.Type (Utils.KeyShort.ESCAPE);
 Utils.Type ('b');
@@ -1190,11 +1190,11 @@ ACBLaser = 1";
             var selectElement = main.FindAllChildren (a => a.ByControlType (ControlType.ComboBox))[0].AsComboBox ();
             // The first ComboBox must start at "Disk" and the second at "None". Both are changed,
             // then "Copy to All" applies them to every bend.
-            Assert.AreEqual (((AutomationElement)selectElement.SelectedItem).Name, "Disk");
+            Assert.AreEqual (selectElement.SelectedItem.Name, "Disk");
             selectElement.Select ("Laser");
             selectElement.Collapse ();
             selectElement = main.FindAllChildren (a => a.ByControlType (ControlType.ComboBox))[1].AsComboBox ();
-            Assert.AreEqual (((AutomationElement)selectElement.SelectedItem).Name, "None");
+            Assert.AreEqual (selectElement.SelectedItem.Name, "None");
             selectElement.Select ("Identify");
             selectElement.Collapse ();
             main.FindFirstDescendant (a => a.ByName ("Copy to All")).Click ();
@@ -1248,7 +1248,7 @@ ACBLaser = 1";
             var selectElement = bendLine.FindFirstChild (a => a.ByClassName ("ComboBox")).AsComboBox ();
             Assert.IsNotNull (selectElement, "Processing dropdown not displayed");
             var t = selectElement.SelectedItem;
-            Assert.AreEqual (((AutomationElement)t).Name, "Standard");
+            Assert.AreEqual (t.Name, "Standard");
             selectElement.Select ("Coining");
             Utils.Type (Utils.KeyShort.ESCAPE);
             Utils.Type ('b');
@@ -1363,7 +1363,7 @@ ACBLaser = 1";
                 // changes where the laser sits, so the tooltip below shows the collision before or
                 // after measuring.
                 var selectElement = glob.FindAllChildren (a => a.ByControlType (ControlType.ComboBox))[3].AsComboBox ();
-                Assert.AreEqual (((AutomationElement)selectElement.SelectedItem).Name, "Remain last");
+                Assert.AreEqual (selectElement.SelectedItem.Name, "Remain last");
                 selectElement.Select ("Park position");
                 selectElement.Collapse ();
                 Utils.MouseMove (new System.Drawing.Point (0, 0));
@@ -1378,7 +1378,7 @@ ACBLaser = 1";
                 selectElement = glob.FindAllChildren (a => a.ByControlType (ControlType.ComboBox))[3].AsComboBox ();
                 selectElement.Select ("Remain last");
                 selectElement = glob.FindAllChildren (a => a.ByControlType (ControlType.ComboBox))[2].AsComboBox ();
-                Assert.AreEqual (((AutomationElement)selectElement.SelectedItem).Name, "Step-change");
+                Assert.AreEqual (selectElement.SelectedItem.Name, "Step-change");
                 selectElement.Select ("Bending");
                 glob.FindAllChildren (a => a.ByClassName ("TextBox")).ElementAt (2).AsTextBox ().Text = "98";
                 Utils.Type (Utils.KeyShort.RETURN);
@@ -1671,7 +1671,7 @@ Toolmaster=0";
                 var selectElement = glob.FindFirstChild (a => a.ByClassName ("ComboBox")).AsComboBox ();
                 Assert.IsNotNull (selectElement, "Processing dropdown not displayed");
                 var t = selectElement.SelectedItem;
-                Assert.AreEqual (((AutomationElement)t).Name, "Standard");
+                Assert.AreEqual (t.Name, "Standard");
                 selectElement.Select ("Coining");
                 Utils.Type (Utils.KeyShort.ESCAPE);
                 Utils.Type ('b');
@@ -1771,7 +1771,7 @@ Toolmaster=0";
                 var glob = Utils.WaitForGlob (main);
                 Assert.IsNotNull (glob.FindFirstChild (a => a.ByName ("Bend Aid • #2")), "Bend Aid glob not opened");
                 var aID = glob.FindFirstChild (a => a.ByClassName ("ComboBox")).AsComboBox ();
-                Assert.AreEqual (((AutomationElement)aID.SelectedItem).Name, "1");
+                Assert.AreEqual (aID.SelectedItem.Name, "1");
                 aID.Select ("2");
                 var accordion = glob.FindFirstChild (a => a.ByName ("Position (Z, R)"));
                 var children = glob.FindAllChildren ().ToList ();

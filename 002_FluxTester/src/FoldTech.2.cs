@@ -158,7 +158,7 @@ namespace FluxTester
 				// boxes; it is only present once "Advanced" is expanded.
 				var strategy = glob.FindAllChildren ( a => a.ByControlType ( ControlType.ComboBox ) )[2].AsComboBox ();
 				//auto extraction (None/Both) should be selected by default
-                Assert.AreEqual ( ((AutomationElement)strategy.SelectedItem).Name ,  "Both"  );
+                Assert.AreEqual ( strategy.SelectedItem.Name ,  "Both"  );
 				strategy.Select ( "None" );
 
 				strategy.Collapse ();

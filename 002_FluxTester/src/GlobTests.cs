@@ -78,7 +78,7 @@ namespace FluxTester {
                 Assert.AreEqual(replacePanel.Name, "BReplaceToolDlg");
                 combo = replacePanel.FindFirstChild("cGamut").AsComboBox();
                 // Check tool list was retained
-                Assert.AreEqual(((AutomationElement) combo.SelectedItem).Name, "408");
+                Assert.AreEqual(combo.SelectedItem.Name, "408");
                 // Check the panel has only 3 tools
                 Assert.AreEqual(replacePanel.FindFirstChild(cf => cf.ByClassName("ScrollViewer")).FindAllChildren(cf => cf.ByControlType(ControlType.Text)).Length, 3);
             }

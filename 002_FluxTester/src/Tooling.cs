@@ -410,8 +410,8 @@ class Tooling {
         Utils.MouseClick (Utils.MeasurePtToPixel (new (31.091, 7.323, 0)));
         // After retooling, the outer contour of the countersink is expected on the Footprint
         // layer.
-        Assert.AreEqual (((AutomationElement)Utils.WaitForGlob().FindFirstChild ("Layer")
-            .AsComboBox().SelectedItem).Name, "Footprint");
+        Assert.AreEqual (Utils.WaitForGlob().FindFirstChild ("Layer")
+            .AsComboBox().SelectedItem.Name, "Footprint");
     }
 
     /// <summary>
