@@ -298,7 +298,7 @@ namespace FluxTester
             Assert.True (cb.SelectedItem.Text == "X-Feed", "X-Feed strategy is used");
         }
 
-        [Test(4045, "C44455: Workflow panel should not open in KB40 pallet page", Type = TestType.Integration)]  // PD-10098
+        [Test(4045, "C44455: Workflow panel should not open in KB40 pallet page", Type = TestType.Integration)]
         public void Test_C239420()
         {
             // These settings turn on the KB40 and fold robot, which provide the pallet page that
@@ -314,7 +314,7 @@ namespace FluxTester
             Assert.True(elem.FindFirstChild("WorkflowPanel") == null, "Workflow panel is NOT displayed");
         }
 
-        [Test (5502, "99% pre-bend for 90-degree bends", Type = TestType.Unit)]    // PD-10269
+        [Test (5502, "99% pre-bend for 90-degree bends", Type = TestType.Unit)]
         public void Test_C214489()
         {
             var elem = Utils.PerformFoldTech (tData + $"00.01.dxf", "112003");

@@ -126,7 +126,7 @@ namespace FluxTester.FluxCut.Smoke
 		{
 			OpenCutFile("PieStrategy.fxdiag");
 			OpenLaserCAMSettings().FindFirstDescendant("PageUp")!.Click();
-			// Due to change in FXATS-785, there is no second expander is present so 9 instead of 10
+			// There is no second expander, so 9 instead of 10
 			Utils.MainWin.FindFirstChild("SheafEditor")!.FindFirstDescendant(cf => cf.ByClassName("ScrollViewer"))!.FindAllChildren(cf => cf.ByClassName("TextBox"))[9].AsTextBox().Text = "10";
 			Type(KeyShort.RETURN);
 			ValidateNC(SMOKETOOLING, "test", MethodBase.GetCurrentMethod()!.Name);
@@ -212,7 +212,7 @@ namespace FluxTester.FluxCut.Smoke
         [Flit.Test(2553, "Pre-cutting", Type = Flit.TestType.Regression)]
         public void Test_C162458()
         {
-            //FXATS-1676 - to verify part cutting saw for several passes "Blank is already sheared-to-size"
+            // To verify part cutting saw for several passes "Blank is already sheared-to-size"
             OpenCutFile("partB.fx");
             Type('l');
             // Each step below reopens the settings and builds on the changes before it, so the
