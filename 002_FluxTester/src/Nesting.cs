@@ -51,7 +51,7 @@ namespace FluxTester
 
 			// sequence's index are di000005 and di000022 which are the two DIs in the drawing that are adjacent and have the same tooling (thickness 4).
 			Utils.RunScript ("Flux.PartEditor.Current.Part.Info.Thickness = 4; Flux.CutMachine.Default = Flux.CutMachine.Get (2230001);");
-            pd ();
+            DoubleClickTestPoint ();
             var wgd = Utils.WaitForGlob ();
             Assert.IsNotNull (wgd, "Glob not visible");
             var ablock = wgd.FindFirstChild (y => y.ByName ("All Blocks"));
@@ -63,9 +63,9 @@ namespace FluxTester
             // The exploded elements are retooled before "Similar" is used, because the selection
             // compares tooling.
             Recompute (RecomputeOption.RetoolAllElements);
-            pd ();
-            // The glob is fetched again because the earlier reference belongs to a glob that pd
-            // has replaced.
+            DoubleClickTestPoint ();
+            // The glob is fetched again because the earlier reference belongs to a glob that
+            // DoubleClickTestPoint has replaced.
             wgd = Utils.WaitForGlob ();
             var simglob = wgd.FindFirstChild (y => y.ByName ("Similar"));
             simglob.Click (false);
@@ -164,9 +164,9 @@ namespace FluxTester
 
             DoNewQuickNest(true);
 
-            pe (VirtualKeyShort.CONTROL);
+            HoldKey (VirtualKeyShort.CONTROL);
             Utils.Type (KeyShort.ESCAPE);
-            pe (0);
+            HoldKey (0);
 
             CheckLuxScreen("C123184", "test_OverlappingParts");
 		}
@@ -608,13 +608,13 @@ namespace FluxTester
         /// <summary>
         /// The measure point used here is fixed, so it only fits the test drawing.
         /// </summary>
-        internal static void pd()
+        internal static void DoubleClickTestPoint()
 			=> Utils.MouseClick (Utils.MeasurePtToPixel (new (1660, 470.5)), true);
 
         /// <summary>
         /// Holds the key down until the next call, which releases it; 0 holds none.
         /// </summary>
-        internal static void pe(VirtualKeyShort key)
+        internal static void HoldKey(VirtualKeyShort key)
         {
             if (heldKey != 0)
                 Keyboard.Release (heldKey);
