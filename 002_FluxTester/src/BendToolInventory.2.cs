@@ -224,28 +224,28 @@ namespace FluxTester
 			#region Import custom tool
 
 			frm.FindFirstDescendant (a => a.ByAutomationId ("btnActions")).Click ();
-			// ot retries the lookup, so the menu item is clicked once it appears, in place of the
+			// FindElement retries the lookup, so the menu item is clicked once it appears, in place of the
 			// fixed sleeps used by the other tests.
-			ot (() => mainWin.FindFirstDescendant (a => a.ByName ("F  Import from ARV"))).Click ();
+			Utils.FindElement (() => mainWin.FindFirstDescendant (a => a.ByName ("F  Import from ARV"))).Click ();
 
-			var openFileDialog = ot (() => frm.FindFirstChild (a => a.ByName ("Open")));
+			var openFileDialog = Utils.FindElement (() => frm.FindFirstChild (a => a.ByName ("Open")));
 			openFileDialog.FindFirstDescendant (a => a.ByControlType (FlaUI.Core.Definitions.ControlType.Edit).And (a.ByName ("File name:"))).AsTextBox ().Text = Utils.tData + "test_c144588\\FEV W8_30 R1.arv";
 			openFileDialog.FindFirstChild (a => a.ByName ("Open").And (a.ByControlType (FlaUI.Core.Definitions.ControlType.Button))).Click ();
 
-			var decodeFileDlg = ot (() => mainWin.FindFirstChild (a => a.ByName ("BToolArvDlg")));
+			var decodeFileDlg = Utils.FindElement (() => mainWin.FindFirstChild (a => a.ByName ("BToolArvDlg")));
 
 			decodeFileDlg.FindFirstChild ("cConfirm").Click ();
 			#endregion
 			#region Create Tool List A & B with custom tool
 
 			frm.FindFirstDescendant (a => a.ByAutomationId ("btnActions")).Click ();
-			ot (() => mainWin.FindFirstDescendant (a => a.ByName ("B  New Tool-list"))).Click ();
-			ot (() => frm.FindFirstChild (a => a.ByName ("Add All"))).Click ();
+			Utils.FindElement (() => mainWin.FindFirstDescendant (a => a.ByName ("B  New Tool-list"))).Click ();
+			Utils.FindElement (() => frm.FindFirstChild (a => a.ByName ("Add All"))).Click ();
 
 			// The list is saved before it is renamed; the rename is then saved on its own.
-			ot (() => frm.FindFirstChild ("btnSave")).Click ();
+			Utils.FindElement (() => frm.FindFirstChild ("btnSave")).Click ();
 
-			ot (() => frm.FindFirstChild ("imgRename")).Click ();
+			Utils.FindElement (() => frm.FindFirstChild ("imgRename")).Click ();
 			frm.FindFirstChild ("txtRename").AsTextBox ().Text = "A";
 			frm.FindFirstChild ("imgOK").Click ();
 
@@ -254,9 +254,9 @@ namespace FluxTester
 			frm.FindFirstDescendant (a => a.ByAutomationId ("btnActions")).Click ();
 			// B is cloned from the saved list A, so both lists hold the custom tool, and deleting
 			// that tool must name both.
-			ot (() => mainWin.FindFirstDescendant (a => a.ByName ("B  Clone Tool-list"))).Click ();
+			Utils.FindElement (() => mainWin.FindFirstDescendant (a => a.ByName ("B  Clone Tool-list"))).Click ();
 
-			ot (() => frm.FindFirstChild ("txtRename")).AsTextBox ().Text = "B";
+			Utils.FindElement (() => frm.FindFirstChild ("txtRename")).AsTextBox ().Text = "B";
 			frm.FindFirstChild ("imgOK").Click ();
 
 			frm.FindFirstChild ("btnSave").Click ();
@@ -276,7 +276,7 @@ namespace FluxTester
 			frm.FindFirstChild (a => a.ByName ("Delete Tool")).Click ();
 			// The confirmation is expected to be the first child of the main window once the
 			// delete is clicked.
-			var yesNoDlg = ot (mainWin.FindFirstChild);
+			var yesNoDlg = Utils.FindElement (mainWin.FindFirstChild);
 
 			Utils.DumpAutomationElement (yesNoDlg);
 

@@ -19,7 +19,6 @@ namespace FluxTester {
         static string tempPath = Utils.tempPath;
         static string tData = Utils.tData;
 
-        internal static AutomationElement ot(Func<FlaUI.Core.AutomationElements.AutomationElement?> search) => Utils.FindElement(search);
 
         /// <summary>
         /// Only tools available in the inventory should be used in autotooling

@@ -405,13 +405,13 @@ namespace FluxTester
             Utils.OpenFlux ();
             // The three files have extensions the application does not import, so each call
             // expects an unknown-file-type entry for that file.
-            ov ("BendTooling\\Test_C163332\\119_6.arv", "119_6.arv");
-            ov ("BendTooling\\C122064.pdf", "C122064.pdf");
-            ov ("Test_C12860.zip", "Test_C12860.zip");
+            OpenFileAndCheckHistory ("BendTooling\\Test_C163332\\119_6.arv", "119_6.arv");
+            OpenFileAndCheckHistory ("BendTooling\\C122064.pdf", "C122064.pdf");
+            OpenFileAndCheckHistory ("Test_C12860.zip", "Test_C12860.zip");
 
             // Each file is opened with Ctrl+O and its path is typed; the history must then contain
             // the file name and the type text, which defaults to "unknown file type".
-            static void ov (string path, string file, string type = "unknown file type")
+            static void OpenFileAndCheckHistory (string path, string file, string type = "unknown file type")
             {
                 Utils.Type ('o', Utils.KeyShort.CONTROL);
                 var dialog = Utils.FindElement (() => Utils.MainWin.FindFirstChild (c => c.ByName ("Open")));

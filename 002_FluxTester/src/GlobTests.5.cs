@@ -171,9 +171,9 @@ namespace FluxTester
 			clickPt.Offset(0, 50);
 			MouseClick(clickPt);
 
-			os ('A');
+			AddGapAndCompare ('A');
 			Type ('z', KeyShort.CONTROL);
-			os ('B');
+			AddGapAndCompare ('B');
 		}
 
 		[Flit.Test (2141, "Flux should sheet metallize a part with large number of holes correctly", Type = Flit.TestType.Normal)]

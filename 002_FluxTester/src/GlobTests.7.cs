@@ -17,7 +17,7 @@ namespace FluxTester
 {
   partial class GlobTests
   {
-    internal static void os ( char key )
+    internal static void AddGapAndCompare ( char key )
     {
       Utils.MouseClick ( Utils.MeasurePtToPixel ( new Utils.Measure ( -170, -5, 200 ) ), false );
       var glob = Utils.WaitForGlob ();

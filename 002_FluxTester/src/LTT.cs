@@ -188,19 +188,19 @@ namespace FluxTester
                         case 0:
                             // new bool[2] holds two false values, so both types are switched off
                             // in the first pass.
-                            gbb(new[] { "Normal with radius", "Normal" }, new bool[2]);
+                            SetApproachTypes(new[] { "Normal with radius", "Normal" }, new bool[2]);
                             break;
                         case 1:
-                            gbb(new[] { "Tangent", "Normal" }, new[] { false, true });
+                            SetApproachTypes(new[] { "Tangent", "Normal" }, new[] { false, true });
                             break;
                         case 2:
-                            gbb(new[] { "Normal", "Normal with radius" }, new[] { false, true });
+                            SetApproachTypes(new[] { "Normal", "Normal with radius" }, new[] { false, true });
                             break;
                         case 3:
-                            gbb(new[] { "Normal with radius", "Corner" }, new[] { false, true });
+                            SetApproachTypes(new[] { "Normal with radius", "Corner" }, new[] { false, true });
                             break;
                         default:
-                            gbb(new[] { "Corner", "Zero" }, new[] { false, true });
+                            SetApproachTypes(new[] { "Corner", "Zero" }, new[] { false, true });
                             break;
                     }
                     CloseLTTSetting();
@@ -394,7 +394,7 @@ namespace FluxTester
             /// array throws IndexOutOfRangeException. The dialog stays open; the caller must close
             /// it with CloseLTTSetting.
             /// </summary>
-            internal static void gbb(string[] types,bool[] isToggle)
+            internal static void SetApproachTypes(string[] types,bool[] isToggle)
             {
                 var gb = Utils.FindElement(() => OpenLTTSettings(true).FindFirstChild("ApproachTypes"));
                 // The match needs both the name and the CheckBox class, because other controls in

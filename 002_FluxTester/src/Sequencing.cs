@@ -272,7 +272,7 @@ namespace FluxTester
                 SetLaserProcessingSequence (processingType);
                 // Removing ">" and spaces turns "Pierce > Mark > Cut" into "PierceMarkCut", giving
                 // test_PrePierceWhilePierceMarkCut as the reference name.
-                var fileName = "test_PrePierceWhile" + ToS (processingType, ">", " ");
+                var fileName = "test_PrePierceWhile" + RemoveAll (processingType, ">", " ");
                 CheckNC ("C201044", fileName);
             }
         }
@@ -563,7 +563,7 @@ namespace FluxTester
             // Every value except a "Sort..." one has "then", ">" and spaces stripped, so "Pierce
             // then Cut" and "Pierce > Mark > Cut" become "PierceCut" and "PierceMarkCut", the enum
             // member names. Any name starting with "Sort" maps to "SortByCC" whatever follows.
-            sequenceType = sequenceType.StartsWith("Sort") ? "SortByCC" : ToS (sequenceType, "then", ">", " ");
+            sequenceType = sequenceType.StartsWith("Sort") ? "SortByCC" : RemoveAll (sequenceType, "then", ">", " ");
             // Substring(1) drops the leading "E", so the property written is LaserSeq or
             // LaserProcessSeq while the enum type keeps its "E" prefix: ELaserProcessSeq.PierceCut
             // sets SettingsLaserSeq.LaserProcessSeq.
@@ -591,7 +591,7 @@ namespace FluxTester
             var comboBox = processSeqState.AsComboBox();
             // The displayed text is normalised the same way as the requested value, so "Mark >
             // Pierce > Cut" in the UI compares equal to "MarkPierceCut".
-            var selectedItem = sequenceType.StartsWith("Sort") ? "SortByCC" : ToS(comboBox.SelectedItem.Text, "then", ">", " ");
+            var selectedItem = sequenceType.StartsWith("Sort") ? "SortByCC" : RemoveAll(comboBox.SelectedItem.Text, "then", ">", " ");
 
             Assert.True (selectedItem.Equals (sequenceType, StringComparison.InvariantCultureIgnoreCase), "selectedItem.Equals (sequenceType, StringComparison.InvariantCultureIgnoreCase)");
 
@@ -601,7 +601,7 @@ namespace FluxTester
         }
         internal static void SetLaserProcessingSequence (string sequenceType, bool closeSetting = true) => SetLaserSequence (sequenceType, true, closeSetting);
 
-        private static string ToS (string input, params string[] charsToBeRemoved) //input: string entered by a user to remove certain characters
+        private static string RemoveAll (string input, params string[] charsToBeRemoved) //input: string entered by a user to remove certain characters
         {
             foreach (var ch in charsToBeRemoved)
                 input = input.Replace (ch, "");
@@ -662,7 +662,7 @@ namespace FluxTester
             RunScript ($"Flux.Layout.Current.Config.Settings.ElemSortStart = Flux.ECorner.{option};");
             var cutCAM = OpenThisCutCAMSettings("Cut CAM");
             var comboBox = cutCAM.FindFirstChild("ElemSortStart").AsComboBox();
-            Assert.True (ToS (comboBox.SelectedItem.Text, " ").Equals (option, StringComparison.CurrentCultureIgnoreCase), "ToS (comboBox.SelectedItem.Text, \" \").Equals (option, StringComparison.CurrentCultureIgnoreCase)");
+            Assert.True (RemoveAll (comboBox.SelectedItem.Text, " ").Equals (option, StringComparison.CurrentCultureIgnoreCase), "RemoveAll (comboBox.SelectedItem.Text, \" \").Equals (option, StringComparison.CurrentCultureIgnoreCase)");
             // cutCAM is the ScrollViewer, so its parent is the window that gets closed.
             CloseGlob(cutCAM.Parent); //close the toolbox screen
         }
@@ -672,7 +672,7 @@ namespace FluxTester
             RunScript ($"Flux.Layout.Current.Config.Settings.ElemSortDirection = Flux.Sheaf.EBeltSortDir.{option};");
             var cutCAM = OpenThisCutCAMSettings("Cut CAM");
             var comboBox = cutCAM.FindFirstChild("ElemSortDirection").AsComboBox();
-            Assert.True (ToS (comboBox.SelectedItem.Text, " ").Equals (option, StringComparison.CurrentCultureIgnoreCase), "ToS (comboBox.SelectedItem.Text, \" \").Equals (option, StringComparison.CurrentCultureIgnoreCase)");
+            Assert.True (RemoveAll (comboBox.SelectedItem.Text, " ").Equals (option, StringComparison.CurrentCultureIgnoreCase), "RemoveAll (comboBox.SelectedItem.Text, \" \").Equals (option, StringComparison.CurrentCultureIgnoreCase)");
             CloseGlob(cutCAM.Parent); //close the toolbox screen
         }
 

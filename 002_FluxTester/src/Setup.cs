@@ -55,15 +55,15 @@ namespace FluxTester {
 			// run against that machine's stroke.
 			using (new TmpMachine ("120057")) {
 				Type ('b');
-				glob = ou ();
+				glob = AddOverride ();
 				glob.AsWindow ().Close ();
 			
 				var bendnavpanel = ExpandBendNavigator ();
 				bendnavpanel.FindFirstDescendant (a => a.ByName ("2")).Click (false);
 				// Two further mount attempts after selecting bendline "2"; the history dump must
 				// contain the stroke message from at least one of them.
-				ou ();
-				ou ();
+				AddOverride ();
+				AddOverride ();
 				// The app's message history is written to temp.txt through a script, since the
 				// message itself is not read from the UI.
 				RunScriptWithOutput ("Flux.MConsole.DumpHistory (@\"" + tempPath + "temp.txt\"); var result = \"done\";", 5000);
@@ -78,7 +78,7 @@ namespace FluxTester {
 		/// Clicks "add" on the command bar, then the second and third children of the window that
 		/// opens, and returns the glob that follows.
 		/// </summary>
-		internal static AutomationElement ou ()
+		internal static AutomationElement AddOverride ()
 		{
 			var overridebtn = FindElement (() => MainWin.FindFirstChild ("CmdBar").FindFirstChild (a => a.ByName ("add")));
 			overridebtn.Click (false);

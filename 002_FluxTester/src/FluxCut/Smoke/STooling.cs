@@ -484,7 +484,7 @@ namespace FluxTester.FluxCut.Smoke
 			// 2) List: All - Can match - Inner - Size smaller than - Outer - Cut up scrap - Preferred MicroJoints - 
 			// In the left panel, remove All -> Can match -> Check the checkbox 
 			finishingRulesTable.FindFirstDescendant(cf => cf.ByName("All")).Click();
-			rb("Inner");
+			ClickContextMenuItem("Inner");
 
 			// In the right panel, For Size smaller than - Outer - change the size from 25x25 to 26x26
 			finishingRulesTable.FindFirstDescendant(cf => cf.ByName("25x25")).Click();
@@ -496,16 +496,16 @@ namespace FluxTester.FluxCut.Smoke
 
 			//Preferred MicroJoints - replace Automatic with Two and Three
 			finishingRulesTable.FindFirstDescendant(cf => cf.ByName("Auto microjoint")).Click();
-			rb("Three microjoints");
+			ClickContextMenuItem("Three microjoints");
 
 			// Cut up scrap - replace Default with None and Yes
 			finishingRulesTable.FindFirstDescendant(cf => cf.ByName("None")).Click();
-			rb("Cut up scrap");
+			ClickContextMenuItem("Cut up scrap");
 
 			// After the previous change, the first "None" cell is now a different rule, which is
 			// why the same search is repeated.
 			finishingRulesTable.FindFirstDescendant(cf => cf.ByName("None")).Click();
-			rb("Two microjoints");
+			ClickContextMenuItem("Two microjoints");
 
 			Type(KeyShort.ESCAPE);
 
@@ -565,7 +565,7 @@ namespace FluxTester.FluxCut.Smoke
             return panel;
         }
 
-        internal static void rb(string name) =>
+        internal static void ClickContextMenuItem(string name) =>
             Utils.MainWin.FindFirstChild("SheafEditor").FindFirstChild(cf => cf.ByClassName("Popup")).FindFirstChild(cf => cf.ByClassName("ContextMenu")).FindFirstChild(cf => cf.ByName(name)).Click();
     }
 }
