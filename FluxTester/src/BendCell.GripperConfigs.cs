@@ -12,9 +12,7 @@ using FlaUI.Core.Conditions;
 using FlaUI.Core.AutomationElements;
 using System.Collections.Generic;
 using System.Drawing;
-using Uia = FlaUI.UIA3.UIA3Automation;
 using TreeScope = FlaUI.Core.Definitions.TreeScope;
-using Condition = FlaUI.Core.Conditions.ConditionBase;
 using FlaUI.Core.Patterns;
 
 namespace FluxTester

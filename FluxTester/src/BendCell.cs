@@ -11,7 +11,6 @@ using Flit;
 using System.IO;
 using System.IO.Compression;
 using System.Windows.Forms;
-using AssertOn = Flit.Assert;
 
 namespace FluxTester
 {
@@ -46,7 +45,7 @@ namespace FluxTester
 			AutomationElement check;
 			check = gripper.FindFirstDescendant(a => a.ByName("Use Jaw Grip"));
 
-			AssertOn.IsNotNull(gripper.FindFirstChild(a => a.ByName("Gripper")), "Gripper glob not opened");
+			Assert.IsNotNull(gripper.FindFirstChild(a => a.ByName("Gripper")), "Gripper glob not opened");
 
 			// Use Jaw Grip can be hidden under Advanced. This expands it so the next lookup can
 			// find the checkbox.
@@ -59,7 +58,7 @@ namespace FluxTester
 			check.Click();
 			// Lets the app handle the jaw grip change before checking for a crash.
 			Thread.Sleep(1100);
-			AssertOn.False(Utils.FluxCrashed(),"Utils.FluxCrashed ()");
+			Assert.False(Utils.FluxCrashed(),"Utils.FluxCrashed ()");
 		}
 
 		[Test(35, "Flux should NOT display 'use jaw grip' option when there are no jaw grippers enabled", Type=TestType.AutoManual)]
@@ -83,7 +82,7 @@ namespace FluxTester
 			AutomationElement gripper;
 
 			gripper = Utils.WaitForGlob(part,5);
-			AssertOn.IsNotNull(gripper.FindFirstChild(a => a.ByName("Gripper")), "Gripper glob not opened");
+			Assert.IsNotNull(gripper.FindFirstChild(a => a.ByName("Gripper")), "Gripper glob not opened");
 
 			AutomationElement check;
 			check = gripper.FindFirstChild(a => a.ByName("Use Jaw Grip"));
@@ -103,7 +102,7 @@ namespace FluxTester
 			File.Delete(fluxDataPath + "Bgrippers/priority.csv");
 
 			Utils.RunScriptWithOutput("Flux.BJawGrip.Flush (); var result = \"done\";");
-			AssertOn.False(text.Contains("Use Jaw Grip"),"text.Contains (\"Use Jaw Grip\")");
+			Assert.False(text.Contains("Use Jaw Grip"),"text.Contains (\"Use Jaw Grip\")");
 		}
 
 		[Test(150, "Flux should not crash on enabling prebending when using jaw gripper", Type=TestType.FixedManual)]
@@ -115,7 +114,7 @@ namespace FluxTester
 			Thread.Sleep(600);
 			part.FindFirstChild().FindFirstChild(a=>a.ByName("Pre-bending")).Click();
 
-			AssertOn.False(Utils.FluxCrashed(),"Utils.FluxCrashed ()");
+			Assert.False(Utils.FluxCrashed(),"Utils.FluxCrashed ()");
 
 		}
 
@@ -150,7 +149,7 @@ namespace FluxTester
 			part.FindFirstChild().FindFirstChild("mOK").Click();
 			Thread.Sleep(1000);
 
-			AssertOn.False(Utils.FluxCrashed(), "Utils.FluxCrashed ()");
+			Assert.False(Utils.FluxCrashed(), "Utils.FluxCrashed ()");
 
 		}
 
@@ -195,10 +194,10 @@ namespace FluxTester
 			// Checks the pickup state through script before hovering, so a missing tooltip and a
 			// missing warning fail on separate asserts.
 			var t = Utils.RunScriptWithOutput("var result = Flux.PartEditor.Current.Part.BendTech.Cell.Pickup.CState.ToString();");
-			AssertOn.True(t.Contains("HoleUnderJaw"), "t.Contains (\"HoleUnderJaw\")");
+			Assert.True(t.Contains("HoleUnderJaw"), "t.Contains (\"HoleUnderJaw\")");
 			Mouse.MoveTo(new System.Drawing.Point (x, y));
 			Thread.Sleep(1000);
-			AssertOn.IsNotNull (Utils.FindTooltip ("Hole under gripper jaw"),"Tooltip not found");
+			Assert.IsNotNull (Utils.FindTooltip ("Hole under gripper jaw"),"Tooltip not found");
 		}
 
 
@@ -229,8 +228,8 @@ namespace FluxTester
 
 			navigator.FindFirstDescendant (a => a.ByName ("1")).DoubleClick();
 			Thread.Sleep(400);
-			AssertOn.False(Utils.FluxCrashed(),"Utils.FluxCrashed ()");
-			AssertOn.IsNotNull(navigator.Parent.FindFirstChild().FindFirstChild(a => a.ByName ("Bend 1")), "Bend glob not opened");
+			Assert.False(Utils.FluxCrashed(),"Utils.FluxCrashed ()");
+			Assert.IsNotNull(navigator.Parent.FindFirstChild().FindFirstChild(a => a.ByName ("Bend 1")), "Bend glob not opened");
 
 		}
 
@@ -271,7 +270,7 @@ namespace FluxTester
 			Slider simulateSlider2 = glob.FindAllChildren(cf => cf.ByClassName("Slider"))[1].AsSlider();
 			simulateSlider2.Value = simulateSlider2.Maximum;
 			glob = bendNavigator.Parent.FindFirstChild();
-			AssertOn.IsNotNull(glob.FindFirstChild(a => a.ByName("Waypoints • P")), "Waypoints glob is closed when simulate slider is dragged.");
+			Assert.IsNotNull(glob.FindFirstChild(a => a.ByName("Waypoints • P")), "Waypoints glob is closed when simulate slider is dragged.");
 
 		}
 
@@ -297,7 +296,7 @@ namespace FluxTester
 			// fails.
 			Utils.RunScriptWithOutput("Flux.Experimental.MultiGripperMS = false; Flux.Experimental.Save(); Flux.BCupGrip.Flush (); var result = \"done\";");
 
-			AssertOn.False(Utils.FluxCrashed(),"Utils.FluxCrashed ()");
+			Assert.False(Utils.FluxCrashed(),"Utils.FluxCrashed ()");
 		}
 
 		[Test(174, "Gripper glob should be opened when gripper cell is clicked in bend navigator.")]
@@ -310,7 +309,7 @@ namespace FluxTester
 			if(bendNavigator == null) Utils.Type('z'); //click on navigator
 
 			bendNavigator = part.FindFirstDescendant(a => a.ByName("Gripper"));
-			AssertOn.IsNotNull(bendNavigator, "Navigator not found.");
+			Assert.IsNotNull(bendNavigator, "Navigator not found.");
 			var point = bendNavigator.BoundingRectangle.Location;
 			// Moves right from the Gripper label by twice its width to hit the gripper cell rather
 			// than the row header.
@@ -321,7 +320,7 @@ namespace FluxTester
 			Thread.Sleep(500);
 
 			var glob = part.FindFirstDescendant();
-			AssertOn.IsNotNull(glob.FindFirstChild(a => a.ByName("Gripper")), "Gripper Glob is opened when gripper cell is clicked.");
+			Assert.IsNotNull(glob.FindFirstChild(a => a.ByName("Gripper")), "Gripper Glob is opened when gripper cell is clicked.");
 		}
 
 		[Test(218, "Flux should export custom cell components in fxmcconfig", Type = TestType.Manual)]
@@ -373,7 +372,7 @@ namespace FluxTester
 				entry = archive.GetEntry("CellComponents/01.01.mesh");
 			}
 			File.Delete (tempPath + "c149235.fxmcconfig");
-			AssertOn.IsNotNull(entry, "Cell component not exported in fxmcconfig");
+			Assert.IsNotNull(entry, "Cell component not exported in fxmcconfig");
 		}
 
 
@@ -398,7 +397,7 @@ namespace FluxTester
 			Retry.WhileTrue(() => part.FindFirstChild() == bendNavigator, TimeSpan.FromSeconds(3), TimeSpan.FromSeconds(0.1), false, false);
 			bendNavigator = part.FindFirstChild();
 
-			AssertOn.IsNotNull(bendNavigator.FindFirstChild(a=>a.ByName("Edit all bends (F5)")), "Bend settings panel not displayed");
+			Assert.IsNotNull(bendNavigator.FindFirstChild(a=>a.ByName("Edit all bends (F5)")), "Bend settings panel not displayed");
 
 			var width = bendNavigator.FindAllChildren().Last ().FindFirstChild().ActualWidth;
 

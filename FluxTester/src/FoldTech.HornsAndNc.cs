@@ -5,7 +5,6 @@ using Flit;
 using FlaUI.Core.AutomationElements;
 using System.IO;
 using System.Linq;
-using Win32 = System.Runtime.InteropServices.OSPlatform;
 using FlaUI.Core.Definitions;
 using FlaUI.Core.Conditions;
 using FlaUI.Core.WindowsAPI;
@@ -15,7 +14,6 @@ using System.Xml.Linq;
 using FlaUI.Core;
 using FlaUI.Core.Input;
 using FlaUI.Core.Tools;
-using Keyboard = FluxTester.Utils.KeyShort;
 
 #endregion
 
@@ -333,7 +331,7 @@ namespace FluxTester
                 "mDefaults.FindFirstChild (a => a.ByClassName (\"ScrollViewer\")).FindFirstChild (a => a.ByName (\"KB40 loader installed\")) == null");
 
             // Escape closes the machine defaults editor after the check.
-            Utils.Type (Keyboard.ESCAPE);
+            Utils.Type (Utils.KeyShort.ESCAPE);
         }
 
 
@@ -352,13 +350,13 @@ namespace FluxTester
 
                 g.FindFirstChild (a => a.ByControlType (ControlType.ComboBox)).AsComboBox ().Select (grippers[i]);
                 // Closes the gripper glob before the Gauging glob is opened for the same bend.
-                Utils.Type (Keyboard.ESCAPE);
+                Utils.Type (Utils.KeyShort.ESCAPE);
 
                 Utils.MouseClickAtNavigator ("1", "Gauging");
                 g = Utils.WaitForGlob (w);
 
                 Assert.True (g.FindFirstChild (a => a.ByName ("Recenter (FZ38)")) == null, "g.FindFirstChild (a => a.ByName (\"Recenter (FZ38)\")) == null");
-                Utils.Type (Keyboard.ESCAPE);
+                Utils.Type (Utils.KeyShort.ESCAPE);
             }
         }
 
@@ -375,7 +373,7 @@ namespace FluxTester
 
             // A Y position of -300 sets up the handling case the tooltip check later relies on.
             g.FindFirstChild ("PositionY").AsTextBox ().Text = "-300";
-            Utils.Type (Keyboard.ESCAPE);
+            Utils.Type (Utils.KeyShort.ESCAPE);
 
             // Select 'clamp' handling
             Utils.MouseClickAtNavigator ("1", "Gauging");
@@ -388,7 +386,7 @@ namespace FluxTester
             if (g.FindFirstChild ("Handling") == null) g.FindFirstChild (a => a.ByName ("Handling")).Click ();
             g.FindFirstChild ("Handling").AsComboBox ().Select ("Clamp (X2/X4)").Click ();
 
-            Utils.Type (Keyboard.ESCAPE);
+            Utils.Type (Utils.KeyShort.ESCAPE);
 
             // The tooltip appears on hover, so the pointer is moved over the navigator entry
             // instead of clicking it.
