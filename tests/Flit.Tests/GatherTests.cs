@@ -40,7 +40,7 @@ public class GatherTests : RunnerTest
     }
 
     [Fact]
-    public void GatherFindsFixturesAndTestsSortedWithTheLargestId()
+    public void GatherFindsFixturesAndTestsSortedAndTheNextFreeId()
     {
         var runner = Gather(null);
 

@@ -15,14 +15,14 @@ internal class LayoutGlob
     readonly AutomationElement mGlob;
     LayoutGlob(AutomationElement glob) => mGlob = glob;
 
-    public static LayoutGlob Open(bool viaPcmtGlob = false)
+    public static LayoutGlob Open(bool viaPlacementGlob = false)
     {
         // Escape is sent here only when not coming from the placement glob, before waiting for
         // the new glob.
-        if (!viaPcmtGlob) Utils.Type (Utils.KeyShort.ESCAPE);
-        // With viaPcmtGlob the "Layout" button has already changed the selection, so no script
-        // runs.
-        if (!viaPcmtGlob) SelectLayout();
+        if (!viaPlacementGlob) Utils.Type (Utils.KeyShort.ESCAPE);
+        // With viaPlacementGlob the "Layout" button has already changed the selection, so no
+        // script runs.
+        if (!viaPlacementGlob) SelectLayout();
         var glob = Utils.WaitForGlob()
             ?? throw new System.InvalidOperationException("Layout glob did not open");
         return new LayoutGlob(glob);

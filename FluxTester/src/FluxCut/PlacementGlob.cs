@@ -97,10 +97,10 @@ internal class PlacementGlob
     /// <summary>Click the "Layout" button — expands into LayoutGlob.</summary>
     public LayoutGlob ClickLayout()
     {
-        // This click opens the Layout glob; Open is called with viaPcmtGlob so it does not select
-        // the layout again by script.
+        // This click opens the Layout glob; Open is called with viaPlacementGlob so it does not
+        // select the layout again by script.
         mGlob.FindFirstDescendant (a => a.ByName ("Layout")).Click ();
-        return LayoutGlob.Open (viaPcmtGlob: true);
+        return LayoutGlob.Open (viaPlacementGlob: true);
     }
 
     /// <summary>Click the "Toggle" button.</summary>
