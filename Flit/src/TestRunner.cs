@@ -865,7 +865,9 @@ namespace Flit
 
             // Rewrites the failed-ID file from the whole Failed set, which still holds IDs loaded
             // at gather time for tests not run now; only a skip, a pass or an expected exception
-            // removes an ID.
+            // removes an ID. The folder is made first, so a machine without it still gets the file
+            // and the run still reaches RunComplete.
+            Directory.CreateDirectory("c:\\mm\\bin");
             File.WriteAllLines("c:\\mm\\bin\\failed.txt", Failed.Select(a => a.ToString()).ToArray());
             DoMonitor(Phase.RunComplete, "", 0);
 		}
