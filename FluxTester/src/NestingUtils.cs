@@ -200,10 +200,11 @@ internal static class NestingUtils
             var key = Normalize (name);
             int n = i + 1;
             
-            // Each part row is a name cell followed by eight cells, so the name at i puts the row
-            // start at n = i + 1 and the last used cell at n + 7. Rows too short to hold all seven
-            // fields are skipped rather than read out of range.
-            if (n + 7 >= cells.Length) continue;
+            // Each part row is a name cell followed by eight cells, the last the twin-line CheckBox,
+            // so the name at i puts the row start at n = i + 1 and the CheckBox at n + 7. Any other
+            // cell (a header, quantity or rotation cell) has no CheckBox there and is skipped, as
+            // are rows too short to hold all seven fields.
+            if (n + 7 >= cells.Length || cells[n + 7].ClassName != "CheckBox") continue;
 
             try {
                 // Cells that are empty or don't parse fall back to the PartConfig defaults, so a
