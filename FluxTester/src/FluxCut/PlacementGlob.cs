@@ -32,12 +32,18 @@ internal class PlacementGlob
     // ---- Entry-point helper ------------------------------------------------
 
     /// <summary>Open glob via layout selection</summary>
-    public static PlacementGlob Open(params int[] pcmts)
+    public static PlacementGlob Open(params int[] pcmts) => Open (false, pcmts);
+
+    /// <summary>
+    /// With viaTwinLineGlob the "Placement" button has already brought the glob back for the
+    /// current selection, so nothing is cleared or selected again.
+    /// </summary>
+    public static PlacementGlob Open(bool viaTwinLineGlob, params int[] pcmts)
     {
         // Escape is sent only when the command bar is not the first child, so an existing
         // selection is cleared first.
-        if (Utils.MainWin.FindChildAt (0).AutomationId != "CmdBar") Utils.Type (Utils.KeyShort.ESCAPE);
-        SelectPlacements(pcmts);
+        if (!viaTwinLineGlob && Utils.MainWin.FindChildAt (0).AutomationId != "CmdBar") Utils.Type (Utils.KeyShort.ESCAPE);
+        if (!viaTwinLineGlob) SelectPlacements(pcmts);
         var glob = Utils.WaitForGlob()
             ?? throw new System.InvalidOperationException("Placement glob did not open for placement indices " + string.Join(", ", pcmts));
         // The section is expanded before returning, so callers can read Left, Bottom, Right and

@@ -49,9 +49,8 @@ internal class TwinLineGlob
     /// <summary>Click "Placement" button — navigates back to the parent PlacementGlob.</summary>
     public PlacementGlob ClickPlacement ()
     {
-        // Opening PlacementGlob again with no indices re-selects placement 0, which may not be the
-        // placement selected earlier.
+        // The click brings the glob back for the placement selected earlier, so Open selects none.
         mGlob.FindFirstDescendant (a => a.ByName ("Placement")).Click ();
-        return PlacementGlob.Open ();
+        return PlacementGlob.Open (viaTwinLineGlob: true);
     }
 }
