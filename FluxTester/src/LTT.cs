@@ -141,12 +141,10 @@ namespace FluxTester
             {
                 Utils.OpenFile(Utils.tData + "InnerContours3.fx");
                 Utils.Type('l');
-                // Recompute runs before the reset and the spacing change, and not after them, so
-                // the NC is produced without retooling for the new spacing.
-                Nesting.Recompute(Nesting.RecomputeOption.RetoolAllElements);
                 ResetLTTSettings();
                 Utils.FindElement(() => OpenLTTSettings().FindAllChildren(e => e.ByClassName("TextBox"))[3]).AsTextBox().Text = "15";
                 CloseLTTSetting();
+                Nesting.Recompute(Nesting.RecomputeOption.RetoolAllElements);
                 Tooling.CheckNC("C188355", "test_spaceBtwParts");
             }
 
